@@ -1,0 +1,21 @@
+using System;
+using System.Windows.Forms;
+
+namespace DTUSystem
+{
+    static class Program
+    {
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            // Must run before any form is created, or Windows Forms throws
+            // InvalidOperationException.
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new FormDTUSystem());
+        }
+    }
+}
