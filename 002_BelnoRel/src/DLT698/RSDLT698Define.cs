@@ -201,4 +201,20 @@ namespace BelnoRel.DLT698
         [Description("SID")]
         SID,
     }
+
+    /// <summary>
+    /// The flag that OnComm carries: a frame was sent or received, or a device connected to,
+    /// logged in to, reset or left the local server.
+    /// </summary>
+    public static class RSDLT698_CommState
+    {
+        public const int StartSend = 0;
+        public const int EndSend = 1;
+        public const int EndRecv = 2;
+        public const int OnReceive = 3;
+        public const int ServerConnect = 4;
+        public const int ServerPacket = 5;
+        public const int ServerReset = 6;
+        public const int ServerDisconnect = 7;
+    }
 }

@@ -10,7 +10,7 @@ namespace BelnoRel.DLT698
     {
         public string DeviceAddr = "01";
         public byte ClientAddr = 0x0B;      //上位机地址
-        public RSDLT698_DeviceAddrType DeviceAddrType = RSDLT698_DeviceAddrType.Singal_Addr;
+        public RSDLT698_DeviceAddrType DeviceAddrType = RSDLT698_DeviceAddrType.Single_Addr;
         public byte DeviceLogicalAddr = 0;
         public RSDLT698_DIRPRM CW_DIRPRM = RSDLT698_DIRPRM.Client_Request;
         public byte CW_Split = 0;

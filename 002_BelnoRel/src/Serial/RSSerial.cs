@@ -161,10 +161,14 @@ namespace BelnoRel.Serial
             RtsEnable = false;
             DtrEnable = false;
             Handshake = Handshake.None;
-            DiscardNull = false;
-            // 63 is the ASCII code of '?', the byte put in place of bytes that fail the parity
-            // check.
-            ParityReplace = 63;
+            // Mono leaves these two unimplemented; their defaults are these values already.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                DiscardNull = false;
+                // 63 is the ASCII code of '?', the byte put in place of bytes that fail the parity
+                // check.
+                ParityReplace = 63;
+            }
             ReadBufferSize = 4096;
             WriteBufferSize = 2048;
             // -1 equals SerialPort.InfiniteTimeout, so reads and writes block until they finish.
@@ -263,7 +267,9 @@ namespace BelnoRel.Serial
                 {
                     // Matches on the attribute's text form, so only an explicit Browsable(false)
                     // attribute declared on the property is skipped.
-                    if (at.ToString() == "[System.ComponentModel.BrowsableAttribute((Boolean)False)]")
+                    // Mono marks the serial settings it does not implement, whose getters throw.
+                    if (at.ToString() == "[System.ComponentModel.BrowsableAttribute((Boolean)False)]"
+                        || at.AttributeType.Name == "MonoTODOAttribute")
                     {
                         check = false;
                         break;
