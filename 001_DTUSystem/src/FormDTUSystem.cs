@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using BelnoRel;
 using BelnoRel.Serial;
 using System.Collections.Generic;
-using BelnoRel.DLMS.DLMS;
 using DTUSystem.Common;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -15,7 +14,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
 using System.Xml;
-using BelnoRel.DLMS.DLMS_COSEM;
 using System.Xml.Linq;
 
 namespace DTUSystem {
@@ -71,6 +69,8 @@ namespace DTUSystem {
 
             m_system.Option = m_option;//重新加载系统配置信息
 
+            // A reload keeps the server form that is already embedded, and its running server.
+            if (frmDTUServer != null) return;
             frmDTUServer = new FormDTUServer();
             frmDTUServer.FormBorderStyle = FormBorderStyle.None;
             // A form must not be top-level before it can be placed inside a tab page as a child
@@ -569,6 +569,8 @@ namespace DTUSystem {
             FormDTUMeterInfo frm = new FormDTUMeterInfo();
             frm.DTUList = m_dtuList;
             frm.DTUMeterList = m_meterList;
+            frm.OnAddDTU += new EventHandler(this.OnAddDTU);
+            frm.OnAddDTUMeter += new EventHandler(this.OnAddDTUMeter);
             frm.ShowDialog();
 
             FormMain_Load(sender, e);

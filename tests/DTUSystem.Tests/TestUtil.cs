@@ -2,11 +2,29 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using DTUSystem.Common;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace DTUSystem.Tests
 {
     static class TestUtil
     {
+        /// <summary>
+        /// Points Database at a new folder holding only a copy of DTUSystem.sql, as the program's
+        /// Data folder is on its first start; returns that folder.
+        /// </summary>
+        public static string NewDatabase()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dtu" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data/DTUSystem.sql"), dir + "/DTUSystem.sql");
+            if (Database.DBParam != null)
+                Database.DBDisconnect();
+            Database.DBParam = "Provider=Microsoft.Jet.OLEDB.4.0;Password=;Data Source=" + dir + "\\DTUSystem.mdb";
+            return dir;
+        }
+
         public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);

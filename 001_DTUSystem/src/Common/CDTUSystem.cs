@@ -115,21 +115,21 @@ namespace DTUSystem.Common
         {
             switch (mac.MacOperate)
             {
-                case RSMacLayer.RSMac_Operate.NONE:
+                case RSMacLayer.RSMac_Operate.Mac_Connect:
                     break;
-                case RSMacLayer.RSMac_Operate.WAIT_CTS:
+                case RSMacLayer.RSMac_Operate.Mac_Disconnect:
                     break;
-                case RSMacLayer.RSMac_Operate.SEND:
+                case RSMacLayer.RSMac_Operate.Mac_Send:
                     mac_send(mac.TxBuf);
                     break;
-                case RSMacLayer.RSMac_Operate.RECV:
+                case RSMacLayer.RSMac_Operate.Mac_Receive:
                     mac.RxBuf = mac_recv();
                     // m_macError is cleared only at the start of ReadItem or Power, so once set it
                     // marks every later receive in the same call as failed.
                     if (m_macError.Length > 0)
                         mac.MacError = true;
                     break;
-                case RSMacLayer.RSMac_Operate.RESET:
+                case RSMacLayer.RSMac_Operate.Mac_Clear:
                     // Drops stale bytes so an earlier reply is not parsed as the answer to the
                     // next frame.
                     if (m_local)
@@ -392,7 +392,7 @@ namespace DTUSystem.Common
                         return false;
                     }
                     meterData.ReadResult = 1;
-                    if (pType.Data.DataType == RSDLT698_DataType.dt_array)
+                    if (pType.Data.DataType == RSDLT698_DataType.DLT698_DATA_TYPE_ARRAY)
                     {
                         foreach (RSDLT698Data dt in pType.Data.DataList)
                         {

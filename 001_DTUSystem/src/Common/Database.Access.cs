@@ -610,10 +610,35 @@ namespace DTUSystem.Common
         }
         public static String getMaxDTUMeterID()
         {
-            return "";
+            lock (DBParam)
+            {
+                string mid = "";
+                try
+                {
+                    DBConnect();
+                    OleDbCommand cm = m_conn.CreateCommand();
+                    cm.CommandText = "select max(meter_id) from dtu_meter";
+                    OleDbDataReader reader = cm.ExecuteReader();
+                    if (reader.Read() && !reader.IsDBNull(0))
+                    {
+                        mid = reader.GetString(0);
+                    }
+                    reader.Close();
+                }
+                catch (Exception e)
+                {
+                    DBDisconnect();
+                    throw new Exception(string.Format("getMaxDTUMeterID: {0}\r\n {1}", e.Message, e.StackTrace));
+                }
+                return mid;
+            }
         }
+        // The index of each name is the meter's ProtocolType.
         public static void loadDTUMeterTypeList(List<string> list)
         {
+            list.Add("DL/T645-1997");
+            list.Add("DL/T645-2007");
+            list.Add("DL/T698.45");
         }
         //************************
         //删除集中器记录
@@ -681,6 +706,29 @@ namespace DTUSystem.Common
         }
         public static void updateDTU(CDTU dtu)
         {
+            lock (DBParam)
+            {
+                try
+                {
+                    DBConnect();
+                    OleDbCommand cm = m_conn.CreateCommand();
+                    // The row is found by the id it was loaded or added with.
+                    String sql = "update dtu_info set dtu_id=@did, comment=@comment, user_id=@uid where dtu_id=@olddid";
+                    cm.CommandText = sql;
+                    cm.Parameters.Clear();
+                    cm.Parameters.AddWithValue("@did", dtu.DID);
+                    cm.Parameters.AddWithValue("@comment", dtu.Comment);
+                    cm.Parameters.AddWithValue("@uid", dtu.UserID);
+                    cm.Parameters.AddWithValue("@olddid", dtu.OldDID);
+                    cm.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    DBDisconnect();
+                    throw new Exception(string.Format("updateDTU: {0}\r\n {1}", e.Message, e.StackTrace));
+                }
+                dtu.OldDID = dtu.DID;
+            }
         }
 
         /// <summary>
