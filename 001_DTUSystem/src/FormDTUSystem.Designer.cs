@@ -78,6 +78,7 @@ namespace DTUSystem {
             this.tbStop = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator3 = new System.Windows.Forms.ToolStripSeparator();
             this.tbOption = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
             this.splitContainer2 = new System.Windows.Forms.SplitContainer();
             this.splitter2 = new System.Windows.Forms.Splitter();
             this.tabControl1 = new System.Windows.Forms.TabControl();
@@ -507,7 +508,8 @@ namespace DTUSystem {
             this.tbStop,
             this.toolStripSeparator3,
             tbOperate,
-            this.tbOption});
+            this.tbOption,
+            this.toolStripButton1});
             this.toolStrip1.Location = new System.Drawing.Point(0, 0);
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.Padding = new System.Windows.Forms.Padding(4, 4, 4, 4);
@@ -609,6 +611,15 @@ namespace DTUSystem {
             this.tbOption.Size = new System.Drawing.Size(107, 36);
             this.tbOption.Text = "Option";
             this.tbOption.Click += new System.EventHandler(this.tbOption_Click);
+            // 
+            // toolStripButton1
+            // 
+            this.toolStripButton1.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
+            this.toolStripButton1.Name = "toolStripButton1";
+            this.toolStripButton1.Size = new System.Drawing.Size(160, 36);
+            this.toolStripButton1.Text = "Update Firmware";
+            this.toolStripButton1.ToolTipText = "Update Data Collector Firmware";
+            this.toolStripButton1.Click += new System.EventHandler(this.toolStripButton1_Click);
             // 
             // splitContainer2
             // 
@@ -996,5 +1007,6 @@ namespace DTUSystem {
         private System.Windows.Forms.TreeView tvMeter;
         private System.Windows.Forms.ToolStripMenuItem miAbout;
         private System.Windows.Forms.ToolStripButton tbExport;
+        private System.Windows.Forms.ToolStripButton toolStripButton1;
     }
 }
