@@ -205,8 +205,8 @@ namespace DTUSystem {
             // 
             // FormDTUMeterInfo
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(144F, 144F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(9F, 18F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(484, 420);
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.groupBox1);

@@ -267,7 +267,10 @@ namespace DTUSystem.Common
         }
         public void Disconnect()
         {
-
+            if (m_serial != null)
+                m_serial.Close();
+            if (m_socket != null)
+                m_socket.Close();
         }
         public void Stop()
         {

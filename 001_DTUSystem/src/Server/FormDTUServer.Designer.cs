@@ -77,7 +77,7 @@ namespace DTUSystem {
             // label1
             // 
             this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(12, 14);
+            this.label1.Location = new System.Drawing.Point(8, 14);
             this.label1.Name = "label1";
             this.label1.Size = new System.Drawing.Size(80, 18);
             this.label1.TabIndex = 0;
@@ -85,15 +85,15 @@ namespace DTUSystem {
             // 
             // tbClientPort
             // 
-            this.tbClientPort.Location = new System.Drawing.Point(110, 10);
+            this.tbClientPort.Location = new System.Drawing.Point(88, 10);
             this.tbClientPort.Name = "tbClientPort";
-            this.tbClientPort.Size = new System.Drawing.Size(90, 25);
+            this.tbClientPort.Size = new System.Drawing.Size(60, 25);
             this.tbClientPort.TabIndex = 1;
             // 
             // label2
             // 
             this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(220, 14);
+            this.label2.Location = new System.Drawing.Point(158, 14);
             this.label2.Name = "label2";
             this.label2.Size = new System.Drawing.Size(88, 18);
             this.label2.TabIndex = 2;
@@ -101,16 +101,16 @@ namespace DTUSystem {
             // 
             // tbDevicePort
             // 
-            this.tbDevicePort.Location = new System.Drawing.Point(320, 10);
+            this.tbDevicePort.Location = new System.Drawing.Point(246, 10);
             this.tbDevicePort.Name = "tbDevicePort";
-            this.tbDevicePort.Size = new System.Drawing.Size(90, 25);
+            this.tbDevicePort.Size = new System.Drawing.Size(60, 25);
             this.tbDevicePort.TabIndex = 3;
             // 
             // btnStart
             // 
-            this.btnStart.Location = new System.Drawing.Point(430, 8);
+            this.btnStart.Location = new System.Drawing.Point(316, 8);
             this.btnStart.Name = "btnStart";
-            this.btnStart.Size = new System.Drawing.Size(90, 30);
+            this.btnStart.Size = new System.Drawing.Size(80, 30);
             this.btnStart.TabIndex = 4;
             this.btnStart.Text = "Start";
             this.btnStart.UseVisualStyleBackColor = true;
@@ -119,9 +119,9 @@ namespace DTUSystem {
             // btnStop
             // 
             this.btnStop.Enabled = false;
-            this.btnStop.Location = new System.Drawing.Point(530, 8);
+            this.btnStop.Location = new System.Drawing.Point(400, 8);
             this.btnStop.Name = "btnStop";
-            this.btnStop.Size = new System.Drawing.Size(90, 30);
+            this.btnStop.Size = new System.Drawing.Size(80, 30);
             this.btnStop.TabIndex = 5;
             this.btnStop.Text = "Stop";
             this.btnStop.UseVisualStyleBackColor = true;
@@ -129,9 +129,9 @@ namespace DTUSystem {
             // 
             // btnShutdownDTU
             // 
-            this.btnShutdownDTU.Location = new System.Drawing.Point(650, 8);
+            this.btnShutdownDTU.Location = new System.Drawing.Point(490, 8);
             this.btnShutdownDTU.Name = "btnShutdownDTU";
-            this.btnShutdownDTU.Size = new System.Drawing.Size(150, 30);
+            this.btnShutdownDTU.Size = new System.Drawing.Size(125, 30);
             this.btnShutdownDTU.TabIndex = 6;
             this.btnShutdownDTU.Text = "Shutdown DTU";
             this.btnShutdownDTU.UseVisualStyleBackColor = true;
@@ -139,9 +139,9 @@ namespace DTUSystem {
             // 
             // btnShutdownClient
             // 
-            this.btnShutdownClient.Location = new System.Drawing.Point(810, 8);
+            this.btnShutdownClient.Location = new System.Drawing.Point(620, 8);
             this.btnShutdownClient.Name = "btnShutdownClient";
-            this.btnShutdownClient.Size = new System.Drawing.Size(150, 30);
+            this.btnShutdownClient.Size = new System.Drawing.Size(125, 30);
             this.btnShutdownClient.TabIndex = 7;
             this.btnShutdownClient.Text = "Shutdown Client";
             this.btnShutdownClient.UseVisualStyleBackColor = true;
@@ -278,8 +278,8 @@ namespace DTUSystem {
             // 
             // FormDTUServer
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(144F, 144F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(9F, 18F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(1146, 807);
             this.Controls.Add(this.splitContainer1);
             this.Controls.Add(this.panel1);
