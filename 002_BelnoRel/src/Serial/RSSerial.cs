@@ -184,6 +184,29 @@ namespace BelnoRel.Serial
         public new void Open()
         {
             base.Open();
+            // Mono never raises DataReceived, so there a thread watches for arriving bytes.
+            if (Type.GetType("Mono.Runtime") != null)
+                new Thread(pollData) { IsBackground = true }.Start();
+        }
+
+        private void pollData()
+        {
+            int last = 0;
+            try
+            {
+                while (IsOpen)
+                {
+                    int count = BytesToRead;
+                    if (count > last)
+                        ondata(this, null);
+                    last = BytesToRead;
+                    Thread.Sleep(20);
+                }
+            }
+            catch (Exception)
+            {
+                // the port was closed while it was read
+            }
         }
 
         /// <summary>
