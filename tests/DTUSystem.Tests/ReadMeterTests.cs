@@ -40,9 +40,12 @@ namespace DTUSystem.Tests
         /// </summary>
         public Exception Error;
 
-        public TestDTU(int port, string id, Func<byte[], byte[]> answer)
+        private CDTUService m_service;
+
+        public TestDTU(CDTUService service, string id, Func<byte[], byte[]> answer)
         {
-            m_socket = TestUtil.Connect(port);
+            m_service = service;
+            m_socket = TestUtil.Connect(service.DevicePort);
             m_socket.Send(DTUServerTests.Frame(id, Encoding.ASCII.GetBytes("REG")));
             TestUtil.Read(m_socket, 26);
             m_thread = new Thread(() =>
@@ -73,9 +76,13 @@ namespace DTUSystem.Tests
             m_thread.Start();
         }
 
+        /// <summary>
+        /// Waits until the server has let the DTU go, so the next one registers afresh.
+        /// </summary>
         public void Dispose()
         {
             m_socket.Close();
+            TestUtil.WaitFor(() => m_service.GetDeviceCount() == 0);
         }
     }
 
@@ -110,7 +117,7 @@ namespace DTUSystem.Tests
 
         private CDTUMeterData read(int ptype, CReadItem ri, Func<byte[], byte[]> answer, string did = "A1")
         {
-            using (TestDTU dtu = new TestDTU(m_server.Service.DevicePort, "A1", answer))
+            using (TestDTU dtu = new TestDTU(m_server.Service, "A1", answer))
             {
                 CDTUSystem s = system();
                 CDTUMeterData data = new CDTUMeterData { ReadItem = ri };
@@ -188,7 +195,7 @@ namespace DTUSystem.Tests
         public void Power_OffThenState()
         {
             bool on = true;
-            using (new TestDTU(m_server.Service.DevicePort, "A1", req =>
+            using (new TestDTU(m_server.Service, "A1", req =>
             {
                 byte[] d = MeterFrames.Data645(req);
                 if (req[Array.IndexOf(req, (byte)0x68) + 8] == 0x04)

@@ -476,8 +476,9 @@ namespace DTUSystem.Server
                     pdtu.SessinoTime = DateTime.Now;
                     unlockClientSocketInfo(pclient);
                     OnEvent?.Invoke(this, CEnumEvent.sfClientAsk, pdtu, msg, 19, dlen);
-                    m_dtuServer.PostSend(pdtu.Token, msg, 0, msgLen);
+                    // Released before the send, so that a DTU answering at once is not refused.
                     unlockDTUSocketInfo(pdtu);
+                    m_dtuServer.PostSend(pdtu.Token, msg, 0, msgLen);
                 }
             }
             catch (Exception ex)
