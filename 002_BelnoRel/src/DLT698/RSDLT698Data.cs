@@ -688,7 +688,7 @@ namespace BelnoRel.DLT698
                     }
                 case RSDLT698_DataType.DLT698_DATA_TYPE_SCALER_UINT:
                     {
-                        byte t = Convert.ToByte(EditValue.Split(',')[0]);
+                        byte t = (byte)Convert.ToSByte(EditValue.Split(',')[0]);
                         byte v = Convert.ToByte(EditValue.Split(',')[1]);
                         ValueLen = 2;
                         ValueBuffer = new byte[2] { t, v };
@@ -1120,7 +1120,7 @@ namespace BelnoRel.DLT698
                             Buffer.BlockCopy(buf, 0, dataInfo.DataBuffer, 0, dataInfo.ValueLen + 1);
                             if (type == RSDLT698_DataType.DLT698_DATA_TYPE_INT64)
                             {
-                                Int64 temp = buf[1] * (256L * 256 * 256 * 256 * 256 * 256 * 256) + buf[2] * (256L * 256 * 256 * 256 * 256 * 256) + buf[3] * (256L * 256 * 256 * 256 * 256) + buf[4] * (256L * 256 * 256 * 256) + buf[5] * (256 * 256 * 256) + buf[6] * (256 * 256) + buf[7] * (256) + buf[8];
+                                Int64 temp = buf[1] * (256L * 256 * 256 * 256 * 256 * 256 * 256) + buf[2] * (256L * 256 * 256 * 256 * 256 * 256) + buf[3] * (256L * 256 * 256 * 256 * 256) + buf[4] * (256L * 256 * 256 * 256) + buf[5] * (256L * 256 * 256) + buf[6] * (256 * 256) + buf[7] * (256) + buf[8];
                                 dataInfo.EditValue = temp.ToString();
                             }
                             else

@@ -25,6 +25,7 @@ namespace BelnoRel.Sockets
         private bool m_outSend = false;
         private bool m_closed = false;
         private bool m_asyncRecv = false;
+        private byte[] m_recvData = new byte[0];
 
         /// <summary>
         /// Shared completion callback for all argument objects, dispatched on the kind of operation
@@ -105,8 +106,9 @@ namespace BelnoRel.Sockets
         {
             if (e.BytesTransferred > 0 && e.SocketError == SocketError.Success)
             {
-                // Signals WaitForData; the bytes stay in the shared receive buffer until the next
-                // receive overwrites them.
+                // Signals WaitForData with a copy of the bytes, as the next receive reuses the
+                // buffer and Mono clears its byte count when it starts.
+                m_recvData = e.Buffer.Take(e.BytesTransferred).ToArray();
                 m_eventRecv.Set();
                 this.OnReceive?.Invoke(this, e);
 
@@ -161,6 +163,7 @@ namespace BelnoRel.Sockets
         {
             if (e.BytesTransferred > 0 && e.SocketError == SocketError.Success)
             {
+                m_recvData = e.Buffer.Take(e.BytesTransferred).ToArray();
                 m_eventRecv.Set();
                 this.OnReceiveFrom?.Invoke(this, e);
 
@@ -338,8 +341,8 @@ namespace BelnoRel.Sockets
             {
                 if (m_asyncRecv)
                 {
-                    byte[] data = new byte[m_recvEventArg.BytesTransferred];
-                    Buffer.BlockCopy(m_recvEventArg.Buffer, 0, data, 0, data.Length);
+                    byte[] data = new byte[m_recvData.Length];
+                    Buffer.BlockCopy(m_recvData, 0, data, 0, data.Length);
                     return data;
                 }
 
