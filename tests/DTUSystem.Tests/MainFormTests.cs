@@ -179,5 +179,38 @@ namespace DTUSystem.Tests
                 form.Hide();
             }
         }
+
+        [Fact]
+        public void Quit_CancelKeepsTheWindow_OKEndsTheProcess()
+        {
+            object form = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(FormDTUSystem));
+            FormClosingEventArgs e = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            using (TestUtil.Answer(DialogResult.Cancel))
+                TestUtil.Call(form, "FormMain_FormClosing", form, e);
+            Assert.True(e.Cancel);
+
+            // answered with OK the process ends at once, so another process plays the window
+            string script = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csx");
+            File.WriteAllText(script, @"
+var f = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(DTUSystem.FormDTUSystem));
+var t = new System.Windows.Forms.Timer { Interval = 100 };
+t.Tick += (s, e) => { foreach (var m in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms))) m.DialogResult = System.Windows.Forms.DialogResult.OK; };
+t.Start();
+typeof(DTUSystem.FormDTUSystem).GetMethod(""FormMain_FormClosing"", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(f, new object[] { f, new System.Windows.Forms.FormClosingEventArgs(System.Windows.Forms.CloseReason.UserClosing, false) });
+System.Console.WriteLine(""still running"");
+");
+            var psi = new System.Diagnostics.ProcessStartInfo("csharp", "-r:" + typeof(FormDTUSystem).Assembly.Location + " -r:" + typeof(BelnoRel.RSTools).Assembly.Location + " -r:System.Windows.Forms.dll " + script)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            using (var p = System.Diagnostics.Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000));
+                Assert.False(output.Contains("still running"), output);
+                Assert.NotEqual(0, p.ExitCode);
+            }
+        }
     }
 }
