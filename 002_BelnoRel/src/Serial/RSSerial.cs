@@ -149,6 +149,16 @@ namespace BelnoRel.Serial
             // the shared port name list.
             SetDefault();
             base.DataReceived += ondata;
+
+            // Mono marks the settings it leaves unimplemented, whose getters throw in the grid.
+            foreach (PropertyInfo p in GetType().GetProperties())
+            {
+                foreach (CustomAttributeData at in p.CustomAttributes)
+                {
+                    if (at.AttributeType.Name == "MonoTODOAttribute")
+                        RSTools.SetPropertyVisibility(this, p.Name, false);
+                }
+            }
         }
 
         public void SetDefault()
