@@ -60,6 +60,9 @@ namespace DTUSystem.Tests
                     back.Close();
                 }
 
+                // Mono leaves DiscardNull unimplemented: the grid does not show it
+                Assert.DoesNotContain("DiscardNull", System.ComponentModel.TypeDescriptor.GetProperties(back, new Attribute[] { System.ComponentModel.BrowsableAttribute.Yes })
+                    .Cast<System.ComponentModel.PropertyDescriptor>().Select(p => p.Name));
                 object shown = null;
                 using (TestUtil.AnswerDialogs(f =>
                 {
