@@ -32,17 +32,16 @@ namespace DTUSystem.Tests
                 peer.Send(new byte[] { 1, 2 });
                 Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Count == 2; }));
 
-                // the last block stays signalled for one look; a wait takes the bytes instead of
-                // OnReceive, and gives null when none come
+                // the last block stays signalled for one look, and a wait gives null when none
+                // come (OnReceive may still see a block the wait took, as it is read after the signal)
                 Assert.Equal(new byte[] { 1, 2 }, s.WaitForData(0));
                 Assert.Null(s.WaitForData(0));
                 Assert.Null(s.WaitForData(100));
                 new Thread(() => { Thread.Sleep(100); peer.Send(new byte[] { 3 }); }).Start();
                 Assert.Equal(new byte[] { 3 }, s.WaitForData(3000));
-                Assert.Equal(2, received.Count);
 
                 peer.Send(new byte[] { 4 });
-                Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Count == 3; }));
+                Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Contains(4); }));
                 s.ClearAvailable();
                 Assert.Null(s.WaitForData(0));
                 peer.Close();
