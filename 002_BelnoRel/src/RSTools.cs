@@ -171,7 +171,7 @@ namespace BelnoRel
         }
 
         /// <summary>
-        /// Elsewhere than Windows the current process is killed, which ends it as at once.
+        /// Elsewhere than Windows the current process is killed, which ends it at once.
         /// </summary>
         public static bool TerminateProcess(IntPtr hProcess, uint uExitCode)
         {

@@ -115,8 +115,6 @@ namespace DTUSystem {
         }
 
         private void addLog(string text) {
-            if (tbLog.TextLength > 100000)
-                tbLog.Clear();
             tbLog.AppendText(DateTime.Now.ToString("[HH:mm:ss] ") + text + "\r\n");
         }
     }
