@@ -85,7 +85,29 @@ namespace DTUSystem.Tests
                 Assert.True(pump(() => tbLog.Text.Contains("sfDeviceRespon 0000000000000000000000A1: 68 81 16")), tbLog.Text);
 
                 TestUtil.Call(form, "timer1_Tick", null, EventArgs.Empty);
-                Assert.Equal(2, ((ListView)TestUtil.Get(form, "lvClient")).Items.Count);
+                ListView lvClient = (ListView)TestUtil.Get(form, "lvClient");
+                Assert.Equal(2, lvClient.Items.Count);
+
+                // The DTU and the clients close their own connections: all leave the lists.
+                client.Close();
+                other.Close();
+                dtu.Close();
+                Label lbCount = (Label)TestUtil.Get(form, "lbCount");
+                Assert.True(pump(() =>
+                {
+                    TestUtil.Call(form, "timer1_Tick", null, EventArgs.Empty);
+                    return lvDevice.Items.Count + lvClient.Items.Count == 0;
+                }), lbCount.Text);
+                Assert.Equal("DTU: 0  (connections 0)    Client: 0  (connections 0)", lbCount.Text);
+                Assert.DoesNotContain("Error", tbLog.Text);
+                Socket late = TestUtil.Connect(clientPort);
+                late.Send(ask);
+                Assert.Equal("No Online", payload(TestUtil.Read(late, 29)));
+
+                dtu = TestUtil.Connect(devicePort);
+                dtu.Send(Frame("A1", Encoding.ASCII.GetBytes("REG")));
+                Assert.Equal("REG OK", payload(TestUtil.Read(dtu, 26)));
+                TestUtil.Call(form, "timer1_Tick", null, EventArgs.Empty);
                 lvDevice.Items[0].Selected = true;
                 TestUtil.Call(form, "btnShutdownDTU_Click", null, EventArgs.Empty);
                 Assert.Empty(TestUtil.Read(dtu, 1));

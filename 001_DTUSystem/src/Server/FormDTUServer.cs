@@ -94,12 +94,13 @@ namespace DTUSystem {
 
         /// <summary>
         /// Arrives on socket threads: the text is made here, the box is written on the form's.
+        /// A closed socket has no remote end point left to read.
         /// </summary>
         private void onEvent(object sender, CEnumEvent flag, CSocketInfo psi, byte[] data, int offset, int dlen) {
             string who = "";
             if (psi != null)
                 who = RSTools.ByteArrayToHexStr(psi.KeyInfo, false);
-            else if (sender is RSSocketToken)
+            else if (sender is RSSocketToken && !((RSSocketToken)sender).Closed)
                 who = Convert.ToString(((RSSocketToken)sender).Socket.RemoteEndPoint);
             string hex = data == null ? "" : RSTools.ByteArrayToHexStr(data, offset, dlen, true);
             postLog(string.Format("{0} {1}: {2}", flag, who, hex));
