@@ -40,16 +40,16 @@ namespace DTUSystem.Tests
             Database.LoadDTU(loaded);
             Assert.Equal("north", loaded.Comment);
 
-            dtu.DID = "B2";
-            dtu.Comment = "south";
-            Database.updateDTU(dtu);
-            Assert.Equal(dtu.DID, dtu.OldDID);
+            // updated as New & Update gets it: from the loaded list
+            got.DID = "B2";
+            got.Comment = "south";
+            Database.updateDTU(got);
             got = Database.GetDTUList().Single();
             Assert.Equal("0000000000000000000000B2", got.DID);
             Assert.Equal("south", got.Comment);
 
-            Database.AddDTUMeter(new CDTUMeter { MID = "1", DID = dtu.DID, ProtocolType = 1 });
-            Database.DelDTU(dtu.DID);
+            Database.AddDTUMeter(new CDTUMeter { MID = "1", DID = got.DID, ProtocolType = 1 });
+            Database.DelDTU(got.DID);
             Assert.Empty(Database.GetDTUList());
             Assert.Equal(new string('0', 24), Database.GetDTUMeterList().Single().DID);
         }

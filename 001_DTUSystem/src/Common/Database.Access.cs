@@ -339,6 +339,7 @@ namespace DTUSystem.Common
                         CDTU dtu = new CDTU();
                         // Going through the DID setter pads and upper-cases the stored id.
                         dtu.DID = reader.GetString(0);
+                        dtu.OldDID = reader.GetString(0);
                         if (reader.IsDBNull(1))
                         {
                             dtu.DTUName = "";
