@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -177,6 +178,65 @@ namespace DTUSystem.Tests
             finally
             {
                 form.Hide();
+            }
+        }
+
+        [Fact]
+        public void UpdateFirmware_SendsTheImagePageByPageToTheBootLoader()
+        {
+            string dir = TestUtil.NewDatabase();
+            Database.DBDisconnect();
+            byte[] image = new byte[2500];
+            new Random(7).NextBytes(image);
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            // MONO_IOMAP=all finds the handler's d:\RTX5_STM32F10.bin as d:/RTX5_STM32F10.bin here
+            Directory.CreateDirectory("d:");
+            File.WriteAllBytes("d:\\RTX5_STM32F10.bin", image);
+            List<byte[]> pages = new List<byte[]>();
+            bool closed = false;
+            // the boot loader: each 1050-byte page is answered with a 23-byte reply whose byte 21 is 1
+            SerialPair loader = new SerialPair(rx =>
+            {
+                if (rx.Count >= 21 && rx[17] == 0)
+                {
+                    closed = true;
+                    return null;
+                }
+                if (rx.Count < 1050)
+                    return null;
+                byte[] page = rx.Take(1050).ToArray();
+                rx.RemoveRange(0, 1050);
+                lock (pages)
+                    pages.Add(page);
+                byte[] reply = new byte[23];
+                Array.Copy(page, reply, 21);
+                reply[21] = 1;
+                reply[22] = 0x7E;
+                return reply;
+            });
+            FormDTUSystem form = TestUtil.OpenMainForm(dir);
+            try
+            {
+                ((CDTUSystemOption)TestUtil.Get(form, "m_option")).SerialMeter.PortName = loader.End;
+                string box = null;
+                using (TestUtil.AnswerDialogs(f => { box = f.Text; f.DialogResult = DialogResult.OK; }))
+                    TestUtil.Call(form, "toolStripButton1_Click", null, EventArgs.Empty);
+                Assert.Equal("Info", box);
+                Assert.True(TestUtil.WaitFor(() => closed));
+                lock (pages)
+                {
+                    Assert.Equal(new[] { "3/1", "3/2", "3/3" }, pages.Select(p => (p[19] * 256 + p[20]) + "/" + (p[21] * 256 + p[22])));
+                    byte[] padded = new byte[3 * 1024];
+                    image.CopyTo(padded, 0);
+                    Assert.Equal(padded, pages.SelectMany(p => p.Skip(25).Take(1024)));
+                }
+            }
+            finally
+            {
+                form.Hide();
+                loader.Dispose();
+                Environment.CurrentDirectory = cwd;
             }
         }
 
