@@ -99,12 +99,15 @@ namespace DTUSystem.Tests
                     comm.Send(tx);
                     Assert.Null(comm.Recv());
 
-                    RSFrame645 auto = null;
-                    comm.OnReceive += (s, f) => auto = f;
+                    // Each answer comes in two parts; the second comes while the first is handled.
+                    List<RSFrame645> auto = new List<RSFrame645>();
+                    comm.OnReceive += (s, f) => { auto.Add(f); Thread.Sleep(400); };
                     comm.AutoReceive = true;
                     pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x09));
-                    Assert.True(TestUtil.WaitFor(() => auto != null));
-                    Assert.Equal(0x09, auto.Data[2]);
+                    Thread.Sleep(100);
+                    pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x0A));
+                    Assert.True(TestUtil.WaitFor(() => auto.Count == 2));
+                    Assert.Equal(new byte[] { 0x09, 0x0A }, auto.Select(f => f.Data[2]));
                 }
                 finally
                 {

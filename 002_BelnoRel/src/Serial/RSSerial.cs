@@ -208,8 +208,14 @@ namespace BelnoRel.Serial
                 {
                     int count = BytesToRead;
                     if (count > last)
+                    {
                         ondata(this, null);
-                    last = BytesToRead;
+                        // Bytes that came in while the handlers ran raise the event on the next
+                        // poll; bytes the handlers left as they were do not raise it again.
+                        last = BytesToRead == count ? count : 0;
+                    }
+                    else
+                        last = count;
                     Thread.Sleep(20);
                 }
             }
