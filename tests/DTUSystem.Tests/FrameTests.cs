@@ -64,6 +64,13 @@ namespace DTUSystem.Tests
 
             buf[14]++;
             Assert.Equal(-1, new RSFrame645().ToFrame(buf, 0, buf.Length));
+
+            // built at an offset, the frame is parsed back from there and leaves the bytes before it
+            byte[] at = Enumerable.Repeat((byte)0x55, 5 + buf.Length).ToArray();
+            Assert.Equal(buf.Length, tx.ToBuffer(at, 5));
+            Assert.Equal(tx.ToBuffer(), at.Skip(5));
+            Assert.Equal(0x55, at[4]);
+            Assert.Equal(7, rx.ToFrame(at, 5, buf.Length));
         }
 
         [Fact]

@@ -34,12 +34,12 @@ namespace BelnoRel.DLT645
             {
                 if (srcBuf[i] == 0x68)
                 {
-                    if (len < i + 12)
+                    if (offset + len < i + 12)
                         return -1;
 
                     if (srcBuf[i + 7] == 0x68)
                     {
-                        if (len < srcBuf[i + 9] + 12 + i)
+                        if (offset + len < srcBuf[i + 9] + 12 + i)
                             return -1;
 
                         if (srcBuf[i + srcBuf[i + 9] + 11] == 0x16)
@@ -87,9 +87,9 @@ namespace BelnoRel.DLT645
         public int ToBuffer(byte[] destBuf, int offset)
         {
             int iTotal = DLen + 12;
-            int inRoffset = PrefixCharCount;
+            int inRoffset = offset + PrefixCharCount;
 
-            for (int i = 0; i < inRoffset; i++)
+            for (int i = offset; i < inRoffset; i++)
                 destBuf[i] = this.PrefixChar;
 
             destBuf[inRoffset] = (byte)0x68;
