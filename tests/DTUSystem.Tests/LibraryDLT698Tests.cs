@@ -229,17 +229,24 @@ namespace DTUSystem.Tests
                 Assert.Equal(0x81, MeterFrames.Apdu698(login)[0]);
                 Assert.True(TestUtil.WaitFor(() => { lock (flags) return flags.Contains(RSDLT698_CommState.ServerConnect); }));
 
-                Thread t = new Thread(() =>
+                // The device answers each request at once; one lost answer fails its request.
+                dlt.Option.Attempt = 1;
+                System.Threading.Tasks.Task.Run(() =>
                 {
-                    byte[] head = TestUtil.Read(device, 3);
-                    byte[] rest = TestUtil.Read(device, head[1] - 1);
-                    byte[] a = MeterFrames.Apdu698(head.Concat(rest).ToArray());
-                    device.Send(MeterFrames.Frame698(MID, apdu(0x85, 0x01, a[2], oad(a, 3), 0x01, 0x12, 0x08, 0x98, END)));
+                    for (int i = 0; i < 200; i++)
+                    {
+                        byte[] head = TestUtil.Read(device, 3);
+                        byte[] rest = TestUtil.Read(device, head[1] - 1);
+                        byte[] a = MeterFrames.Apdu698(head.Concat(rest).ToArray());
+                        device.Send(MeterFrames.Frame698(MID, apdu(0x85, 0x01, a[2], oad(a, 3), 0x01, 0x12, 0x08, 0x98, END)));
+                    }
                 });
-                t.Start();
-                RSDLT698Property p = new RSDLT698Property { ObjectID = "2000" };
-                Assert.True(dlt.GetNormal(p));
-                Assert.Equal("2200", p.Data.EditValue);
+                for (int i = 0; i < 200; i++)
+                {
+                    RSDLT698Property p = new RSDLT698Property { ObjectID = "2000" };
+                    Assert.True(dlt.GetNormal(p));
+                    Assert.Equal("2200", p.Data.EditValue);
+                }
 
                 device.Close();
                 Assert.True(TestUtil.WaitFor(() => { lock (flags) return flags.Contains(RSDLT698_CommState.ServerDisconnect); }));

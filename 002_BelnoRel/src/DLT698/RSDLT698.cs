@@ -174,8 +174,8 @@ namespace BelnoRel.DLT698
                             RSDLT698Frame f = (RSDLT698Frame)token.UserObject;
                             if (f.DeviceAddr == deviceAddr)
                             {
-                                m_server.PostSend(token, buf, 0, buf.Length);
                                 f.FrameBuffer = null;
+                                m_server.PostSend(token, buf, 0, buf.Length);
                                 return;
                             }
                         }
