@@ -99,15 +99,27 @@ namespace DTUSystem.Tests
                     comm.Send(tx);
                     Assert.Null(comm.Recv());
 
-                    // Each answer comes in two parts; the second comes while the first is handled.
+                    // An answer shorter than the one Recv just read comes at once; one of the same
+                    // length as that comes whole while it is handled.
+                    pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x07, 0x00, 0x00, 0x00), true);
+                    Thread.Sleep(100);
+                    Assert.Equal(0x07, comm.Recv().Data[2]);
                     List<RSFrame645> auto = new List<RSFrame645>();
                     comm.OnReceive += (s, f) => { auto.Add(f); Thread.Sleep(400); };
                     comm.AutoReceive = true;
+                    pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x07), true);
+                    Thread.Sleep(100);
+                    pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x08), true);
+                    Assert.True(TestUtil.WaitFor(() => auto.Count == 2, 2000));
+                    // lets the second one's handler end
+                    Thread.Sleep(400);
+
+                    // Each answer comes in two parts; the second comes while the first is handled.
                     pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x09));
                     Thread.Sleep(100);
                     pair.Write(MeterFrames.Frame645(MID, 0x81, 0x26, 0xC0, 0x0A));
-                    Assert.True(TestUtil.WaitFor(() => auto.Count == 2));
-                    Assert.Equal(new byte[] { 0x09, 0x0A }, auto.Select(f => f.Data[2]));
+                    Assert.True(TestUtil.WaitFor(() => auto.Count == 4));
+                    Assert.Equal(new byte[] { 0x07, 0x08, 0x09, 0x0A }, auto.Select(f => f.Data[2]));
                 }
                 finally
                 {

@@ -59,10 +59,12 @@ namespace DTUSystem.Tests
             m_thread.Start();
         }
 
-        public void Write(byte[] data)
+        public void Write(byte[] data, bool whole = false)
         {
-            int half = data.Length / 2;
+            int half = whole ? data.Length : data.Length / 2;
             m_device.Write(data, 0, half);
+            if (whole)
+                return;
             Thread.Sleep(60);
             m_device.Write(data, half, data.Length - half);
         }

@@ -199,6 +199,17 @@ namespace BelnoRel.Serial
                 new Thread(pollData) { IsBackground = true }.Start();
         }
 
+        private volatile bool m_read = false;
+
+        /// <summary>
+        /// Notes the read for the Mono poll, then reads as the base class does.
+        /// </summary>
+        public new int Read(byte[] buffer, int offset, int count)
+        {
+            m_read = true;
+            return base.Read(buffer, offset, count);
+        }
+
         private void pollData()
         {
             int last = 0;
@@ -206,16 +217,14 @@ namespace BelnoRel.Serial
             {
                 while (IsOpen)
                 {
+                    // Bytes are new when their count changed or a read took some since the last
+                    // poll; bytes left as they were do not raise the event again.
+                    bool read = m_read;
+                    m_read = false;
                     int count = BytesToRead;
-                    if (count > last)
-                    {
+                    if (count > 0 && (count != last || read))
                         ondata(this, null);
-                        // Bytes that came in while the handlers ran raise the event on the next
-                        // poll; bytes the handlers left as they were do not raise it again.
-                        last = BytesToRead == count ? count : 0;
-                    }
-                    else
-                        last = count;
+                    last = count;
                     Thread.Sleep(20);
                 }
             }
