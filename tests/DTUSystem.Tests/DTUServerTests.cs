@@ -122,5 +122,92 @@ namespace DTUSystem.Tests
             }
             Assert.Equal(0, service.GetDeviceServerCount() + service.GetClientServerCount());
         }
+
+        [Fact]
+        public void Service_BusyDTU_ShortFrames_RegisterAgain_Shutdown_AndLogClientsComingAndGoing()
+        {
+            CDTUService service = new CDTUService { ClientPort = TestUtil.FreePort(), DevicePort = TestUtil.FreePort() };
+            List<string> errors = new List<string>();
+            service.OnException += (s, e) => { lock (errors) errors.Add(e); };
+            service.Start();
+            try
+            {
+                Socket dtu = TestUtil.Connect(service.DevicePort);
+                dtu.Send(Frame("A1", Encoding.ASCII.GetBytes("REG")));
+                Assert.Equal("REG OK", payload(TestUtil.Read(dtu, 26)));
+                List<CSocketInfo> list = new List<CSocketInfo>();
+                service.LoadDeviceList(list);
+                CSocketInfo a1 = list.Single();
+                byte[] ask = Frame("A1", new byte[] { 0x68, 0x01, 0x16 });
+
+                // While another thread holds the DTU every client is told it is busy, until that
+                // thread lets it go.
+                TestUtil.Call(service, "lockDTUSocketInfo", a1.KeyInfo, false, null);
+                for (int i = 0; i < 2; i++)
+                {
+                    Socket busy = TestUtil.Connect(service.ClientPort);
+                    busy.Send(ask);
+                    Assert.Equal("No Busy", payload(TestUtil.Read(busy, 27)));
+                }
+                TestUtil.Call(service, "unlockDTUSocketInfo", a1);
+                Socket client = TestUtil.Connect(service.ClientPort);
+                client.Send(ask);
+                Assert.Equal(ask, TestUtil.Read(dtu, ask.Length));
+
+                // A frame cut short after a whole one is refused, not made whole from the old bytes.
+                Assert.True(TestUtil.WaitFor(() => a1.OutOperate == 0));
+                client.Send(ask.Take(ask.Length - 1).ToArray());
+                Assert.Empty(TestUtil.Read(client, 1));
+                dtu.ReceiveTimeout = 300;
+                Assert.Throws<SocketException>(() => dtu.Receive(new byte[1]));
+
+                // The DTU registers again on a new connection: the old one's late close and a
+                // shutdown of its stale entry leave the new one online.
+                Socket again = TestUtil.Connect(service.DevicePort);
+                again.Send(Frame("A1", Encoding.ASCII.GetBytes("REG")));
+                Assert.Equal("REG OK", payload(TestUtil.Read(again, 26)));
+                Assert.Empty(TestUtil.Read(dtu, 1));
+                TestUtil.Call(service, "onDTUClose", null, a1.Token);
+                service.ShutdownDevice(a1);
+                client = TestUtil.Connect(service.ClientPort);
+                client.Send(ask);
+                Assert.Equal(ask, TestUtil.Read(again, ask.Length));
+
+                // A shutdown closes the DTU also while another thread holds it.
+                list.Clear();
+                service.LoadDeviceList(list);
+                Assert.True(TestUtil.WaitFor(() => list[0].OutOperate == 0));
+                TestUtil.Call(service, "lockDTUSocketInfo", list[0].KeyInfo, false, null);
+                service.ShutdownDevice(list[0]);
+                Assert.Empty(TestUtil.Read(again, 1));
+                Assert.Equal(0, service.GetDeviceCount());
+
+                // Log clients come and go while a DTU's frames are logged.
+                Socket b7 = TestUtil.Connect(service.DevicePort);
+                bool done = false;
+                System.Threading.Tasks.Task logs = System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (!done)
+                    {
+                        Socket log = TestUtil.Connect(6040);
+                        log.Send(Encoding.ASCII.GetBytes("DTULOG:B7"));
+                        log.Close();
+                    }
+                });
+                for (int i = 0; i < 300; i++)
+                {
+                    b7.Send(Frame("B7", Encoding.ASCII.GetBytes("REG")));
+                    Assert.Equal("REG OK", payload(TestUtil.Read(b7, 26)));
+                }
+                done = true;
+                logs.Wait();
+                lock (errors)
+                    Assert.Empty(errors);
+            }
+            finally
+            {
+                service.Stop();
+            }
+        }
     }
 }

@@ -133,7 +133,8 @@ namespace DTUSystem.Server
         private void onDTULogAccept(object obj, RSSocketToken token)
         {
             token.UserObject = new List<string>();
-            m_dtuLogList.Add(token);
+            lock (m_dtuLogList)
+                m_dtuLogList.Add(token);
         }
 
         private void onDTULogReceive(object obj, RSSocketToken token)
@@ -147,15 +148,18 @@ namespace DTUSystem.Server
                     return;
                 var ids = (List<string>)token.UserObject;
                 string filter = text.Substring(index + 7, text.Length - index - 7);
+                // Filters change under the list's lock, as receive threads read them there.
                 if (filter == "ALL")
                 {
-                    ids.Clear();
+                    lock (m_dtuLogList)
+                        ids.Clear();
                     return;
                 }
                 filter = filter.PadLeft(24, '0');
                 if (ids.IndexOf(filter) >= 0)
                     return;
-                ids.Add(filter);
+                lock (m_dtuLogList)
+                    ids.Add(filter);
             }
             catch (Exception ex)
             {
@@ -167,12 +171,15 @@ namespace DTUSystem.Server
         {
             try
             {
-                foreach (var var in m_dtuLogList)
+                lock (m_dtuLogList)
                 {
-                    if (var == token)
+                    foreach (var var in m_dtuLogList)
                     {
-                        m_dtuLogList.Remove(var);
-                        return;
+                        if (var == token)
+                        {
+                            m_dtuLogList.Remove(var);
+                            return;
+                        }
                     }
                 }
             }
@@ -196,44 +203,49 @@ namespace DTUSystem.Server
             bool allFilter = false;
             var psi = (CSocketInfo)dtuToken.UserObject;
             var id = RSTools.ByteArrayToHexStr(psi.KeyInfo, 0, psi.KeyInfo.Length, false);
-            foreach (var var in m_dtuLogList)
+            lock (m_dtuLogList)
             {
-                allFilter = false;
-                if (var.UserObject == null)
-                    allFilter = true;
-                var filter = (List<string>)var.UserObject;
-                if (filter.Count <= 0)
-                    allFilter = true;
-                if (allFilter)
+                foreach (var var in m_dtuLogList)
                 {
-                    postLog(var);
-                    continue;
-                }
-                foreach (var i in filter)
-                {
-                    if (i != id)
+                    allFilter = false;
+                    if (var.UserObject == null)
+                        allFilter = true;
+                    var filter = (List<string>)var.UserObject;
+                    if (filter.Count <= 0)
+                        allFilter = true;
+                    if (allFilter)
+                    {
+                        postLog(var);
                         continue;
-                    postLog(var);
-                    break;
+                    }
+                    foreach (var i in filter)
+                    {
+                        if (i != id)
+                            continue;
+                        postLog(var);
+                        break;
+                    }
                 }
             }
         }
 
+        /// <summary>
+        /// Removes the connection from the list and closes it, also while another thread holds
+        /// it; that thread's release then reports the close.
+        /// </summary>
         public void ShutdownDevice(CSocketInfo psi)
         {
-            psi = lockDTUSocketInfo(psi.KeyInfo, true);
-            if (psi == null)
-                return;
-            unlockDTUSocketInfo(psi);
+            CSocketInfo held = lockDTUSocketInfo(psi.KeyInfo, true, psi);
+            if (held != null)
+                unlockDTUSocketInfo(held);
             m_dtuServer.CloseSocket(psi.Token);
         }
 
         public void ShutdownClient(CSocketInfo psi)
         {
-            psi = lockClientSocketInfo(psi.Token, true);
-            if (psi == null)
-                return;
-            unlockClientSocketInfo(psi);
+            CSocketInfo held = lockClientSocketInfo(psi.Token, true);
+            if (held != null)
+                unlockClientSocketInfo(held);
             m_clientServer.CloseSocket(psi.Token);
         }
 
@@ -308,7 +320,11 @@ namespace DTUSystem.Server
             }
         }
 
-        private CSocketInfo lockDTUSocketInfo(byte[] key, bool bdel = false)
+        /// <summary>
+        /// With an owner given, only that entry is taken: a DTU that registered again under the
+        /// same id is left alone.
+        /// </summary>
+        private CSocketInfo lockDTUSocketInfo(byte[] key, bool bdel = false, CSocketInfo owner = null)
         {
             if (key == null)
             {
@@ -319,6 +335,8 @@ namespace DTUSystem.Server
             {
                 if (m_dtuList.TryGetValue(key, out value))
                 {
+                    if (owner != null && value != owner)
+                        return null;
                     if (bdel)
                     {
                         value.Closing = true;
@@ -378,6 +396,7 @@ namespace DTUSystem.Server
             Interlocked.Increment(ref ClientIO);
             CSocketInfo pclient = null;
             CSocketInfo pdtu = null;
+            bool busy = false;
             int dlen = 0;
             byte[] msg = token.RecvEventArg.Buffer;
             int msgLen = token.RecvEventArg.BytesTransferred;
@@ -394,10 +413,10 @@ namespace DTUSystem.Server
                         m_clientList.Add(token, ci);
                     }
                 }
-                if (msgLen <= BufferSize - 20 && msgLen >= 15)
+                if (msgLen <= BufferSize - 20 && msgLen >= 20)
                 {
                     dlen = msg[17] * 256 + msg[18];
-                    if (msg[0] == '~' && dlen < msgLen && msg[19 + dlen] == '~')
+                    if (msg[0] == '~' && dlen + KEYSIZE + 4 <= msgLen && msg[19 + dlen] == '~')
                     {
                         var psi = (CSocketInfo)token.UserObject;
                         Buffer.BlockCopy(msg, 5, psi.KeyInfo, 0, 12);
@@ -438,11 +457,12 @@ namespace DTUSystem.Server
                         }
                         else
                         {
-                            pdtu.OutOperate = 2;
+                            // Held by another thread, which alone releases it.
+                            busy = true;
                         }
                     }
                 }
-                if (pdtu == null || pdtu.OutOperate == 2)
+                if (pdtu == null || busy)
                 {
                     if (pdtu == null)
                     {
@@ -467,7 +487,6 @@ namespace DTUSystem.Server
                         noOnline[26] = (byte)'~';
                         m_clientServer.PostSend(pclient.Token, noOnline, 0, 27);
                         unlockClientSocketInfo(pclient);
-                        unlockDTUSocketInfo(pdtu);
                     }
                 }
                 else
@@ -497,7 +516,7 @@ namespace DTUSystem.Server
             CSocketInfo cSocketInfo = null;
             try
             {
-                cSocketInfo = lockDTUSocketInfo(((CSocketInfo)token.UserObject).KeyInfo, true);
+                cSocketInfo = lockDTUSocketInfo(((CSocketInfo)token.UserObject).KeyInfo, true, (CSocketInfo)token.UserObject);
                 if (cSocketInfo == null)
                 {
                     return;
