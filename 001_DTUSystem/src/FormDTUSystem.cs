@@ -394,8 +394,8 @@ namespace DTUSystem {
                         index = dgvHistory.Rows.Add();
                 }
                 dgvHistory.Rows[index].Cells[0].Value = d.MID;
-                // The row keeps only the last record for its meter, so deleting the selection
-                // removes that record through this tag.
+                // The row keeps the last record for its meter. Deleting the selection removes,
+                // by this record's meter and read time, every item of the meter read then.
                 dgvHistory.Rows[index].Tag = d;
 
                 // Items that have no history column are dropped silently.
@@ -837,7 +837,6 @@ namespace DTUSystem {
                 return;
 
             string fileName = sfd.FileName;
-            FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
             IWorkbook w = new XSSFWorkbook();
 
             // The workbook defaults to .xlsx. It switches to the older .xls format only when the
@@ -875,8 +874,9 @@ namespace DTUSystem {
             row.Height = 30 * 20;
             ws.SetColumnWidth(0, 5000);
             row.GetCell(2).CellStyle = cs2;
-            w.Write(fs);
-            fs.Close();
+            // The file is opened only to write the finished workbook, and closed also on an error.
+            using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite))
+                w.Write(fs);
             
             MessageBox.Show("Export to excel successful! file name is \"" + sfd.FileName + "\"", "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
@@ -885,18 +885,25 @@ namespace DTUSystem {
             RSSerial com = m_option.SerialMeter;
             byte[] dataframe = new byte[2000];
             byte[] buf = new byte[50];
-            FileStream fs = new FileStream("d:\\RTX5_STM32F10.bin", FileMode.Open, FileAccess.Read);
+            // The image is chosen by the user; the dialog starts at the usual one.
+            OpenFileDialog ofd = new OpenFileDialog();
+            ofd.FileName = "d:\\RTX5_STM32F10.bin";
+            ofd.Filter = "Firmware files (*.bin)|*.bin";
+            ofd.Title = "Open Firmware File";
+            if (ofd.ShowDialog() != DialogResult.OK)
+                return;
+            FileStream fs = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read);
 
             string trans1 = fs.Length.ToString();
             UInt32 pagenext = 0;
             UInt32 pagecount = 0;
             bool success = false;
-            com.BaudRate = 9600;
-            com.Open();
             try {
-                // One extra page is always counted. For example, a 2048-byte file gives 3 pages,
-                // and the third loop stops at the bounds check before sending.
-                pagecount = (uint)(fs.Length / 1024) + 1;
+                com.BaudRate = 9600;
+                com.Open();
+                // A short last page counts as a page. For example, a 2048-byte file gives 2 pages
+                // and a 2500-byte file gives 3.
+                pagecount = (uint)((fs.Length + 1023) / 1024);
                 for (int i = 1; i <= pagecount; i++) {
                     Array.Clear(dataframe, 0, 2000);
                     dataframe[0] = 0x7E;

@@ -135,6 +135,14 @@ namespace DTUSystem.Tests
                     Assert.Equal("20.50", sheet.GetRow(2).GetCell(ep).StringCellValue);
                 }
 
+                // deleting a meter's row removes every item read from it then
+                h.ClearSelection();
+                h.Rows[0].Selected = true;
+                using (TestUtil.Answer(DialogResult.OK))
+                    TestUtil.Call(form, "miDeleteSelect_Click", null, EventArgs.Empty);
+                Assert.Equal(1, h.Rows.Count);
+                Assert.Equal(new[] { "000000000002", "000000000002" }, Database.GetDTUMeterDataList(t).Select(d => d.MID));
+
                 using (TestUtil.Answer(DialogResult.OK))
                     TestUtil.Call(form, "miDeleteDateTime_Click", null, EventArgs.Empty);
                 Assert.Equal(0, h.Rows.Count);
@@ -182,17 +190,10 @@ namespace DTUSystem.Tests
         }
 
         [Fact]
-        public void UpdateFirmware_SendsTheImagePageByPageToTheBootLoader()
+        public void UpdateFirmware_SendsTheChosenImagePageByPageToTheBootLoader()
         {
             string dir = TestUtil.NewDatabase();
             Database.DBDisconnect();
-            byte[] image = new byte[2500];
-            new Random(7).NextBytes(image);
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = dir;
-            // MONO_IOMAP=all finds the handler's d:\RTX5_STM32F10.bin as d:/RTX5_STM32F10.bin here
-            Directory.CreateDirectory("d:");
-            File.WriteAllBytes("d:\\RTX5_STM32F10.bin", image);
             List<byte[]> pages = new List<byte[]>();
             bool closed = false;
             // the boot loader: each 1050-byte page is answered with a 23-byte reply whose byte 21 is 1
@@ -201,6 +202,7 @@ namespace DTUSystem.Tests
                 if (rx.Count >= 21 && rx[17] == 0)
                 {
                     closed = true;
+                    rx.Clear();
                     return null;
                 }
                 if (rx.Count < 1050)
@@ -219,24 +221,34 @@ namespace DTUSystem.Tests
             try
             {
                 ((CDTUSystemOption)TestUtil.Get(form, "m_option")).SerialMeter.PortName = loader.End;
-                string box = null;
-                using (TestUtil.AnswerDialogs(f => { box = f.Text; f.DialogResult = DialogResult.OK; }))
-                    TestUtil.Call(form, "toolStripButton1_Click", null, EventArgs.Empty);
-                Assert.Equal("Info", box);
-                Assert.True(TestUtil.WaitFor(() => closed));
-                lock (pages)
+                // a short last page is padded; an image of whole pages sends no extra page
+                foreach (int size in new[] { 2500, 2048 })
                 {
-                    Assert.Equal(new[] { "3/1", "3/2", "3/3" }, pages.Select(p => (p[19] * 256 + p[20]) + "/" + (p[21] * 256 + p[22])));
-                    byte[] padded = new byte[3 * 1024];
-                    image.CopyTo(padded, 0);
-                    Assert.Equal(padded, pages.SelectMany(p => p.Skip(25).Take(1024)));
+                    byte[] image = new byte[size];
+                    new Random(size).NextBytes(image);
+                    string file = Path.Combine(dir, size + ".bin");
+                    File.WriteAllBytes(file, image);
+                    closed = false;
+                    lock (pages)
+                        pages.Clear();
+                    using (TestUtil.Answer(DialogResult.OK, file))
+                        TestUtil.Call(form, "toolStripButton1_Click", null, EventArgs.Empty);
+                    Assert.Equal("Update Firmware Successful!\r\n", ((ToolStripStatusLabel)TestUtil.Get(form, "sbComm")).Text);
+                    Assert.True(TestUtil.WaitFor(() => closed));
+                    int count = (size + 1023) / 1024;
+                    lock (pages)
+                    {
+                        Assert.Equal(Enumerable.Range(1, count).Select(i => count + "/" + i), pages.Select(p => (p[19] * 256 + p[20]) + "/" + (p[21] * 256 + p[22])));
+                        byte[] padded = new byte[count * 1024];
+                        image.CopyTo(padded, 0);
+                        Assert.Equal(padded, pages.SelectMany(p => p.Skip(25).Take(1024)));
+                    }
                 }
             }
             finally
             {
                 form.Hide();
                 loader.Dispose();
-                Environment.CurrentDirectory = cwd;
             }
         }
 
