@@ -142,7 +142,8 @@ namespace DTUSystem.Tests
         [Fact]
         public void RemoteNet_ConnectAndEveryService()
         {
-            using (TcpMeter m = new TcpMeter(meter))
+            bool mute = false;
+            using (TcpMeter m = new TcpMeter((f, a) => mute ? null : meter(f, a)))
             {
                 RSDLT698 dlt = new RSDLT698();
                 dlt.Option.CommInterface = RSDLT698_CommInterface.Remote_Net;
@@ -200,6 +201,13 @@ namespace DTUSystem.Tests
                     // the wildcard address reaches whichever meter is on the line
                     Assert.Equal(MID, dlt.ReadDeviceAddr());
                     Assert.Equal(MID, dlt.Option.DeviceAddr);
+                    // unanswered, it leaves the address and its type as they were
+                    mute = true;
+                    dlt.Option.WaitTimeout = 300;
+                    dlt.Option.DeviceAddrType = RSDLT698_DeviceAddrType.Group_Addr;
+                    Assert.ThrowsAny<Exception>(() => dlt.ReadDeviceAddr());
+                    Assert.Equal(MID, dlt.Option.DeviceAddr);
+                    Assert.Equal(RSDLT698_DeviceAddrType.Group_Addr, dlt.Option.DeviceAddrType);
                     Assert.Null(m.Error);
                 }
                 finally
@@ -233,12 +241,21 @@ namespace DTUSystem.Tests
                 dlt.Option.Attempt = 1;
                 System.Threading.Tasks.Task.Run(() =>
                 {
-                    for (int i = 0; i < 200; i++)
+                    for (int i = 0; i <= 200; i++)
                     {
                         byte[] head = TestUtil.Read(device, 3);
                         byte[] rest = TestUtil.Read(device, head[1] - 1);
                         byte[] a = MeterFrames.Apdu698(head.Concat(rest).ToArray());
-                        device.Send(MeterFrames.Frame698(MID, apdu(0x85, 0x01, a[2], oad(a, 3), 0x01, 0x12, 0x08, 0x98, END)));
+                        byte[] answer = MeterFrames.Frame698(MID, apdu(0x85, 0x01, a[2], oad(a, 3), 0x01, 0x12, 0x08, i < 200 ? 0x98 : 0xFC, END));
+                        if (i < 200)
+                        {
+                            device.Send(answer);
+                            continue;
+                        }
+                        // the last answer comes in two parts, the first shorter than the answers before
+                        device.Send(answer.Take(16).ToArray());
+                        Thread.Sleep(200);
+                        device.Send(answer.Skip(16).ToArray());
                     }
                 });
                 for (int i = 0; i < 200; i++)
@@ -247,6 +264,9 @@ namespace DTUSystem.Tests
                     Assert.True(dlt.GetNormal(p));
                     Assert.Equal("2200", p.Data.EditValue);
                 }
+                RSDLT698Property last = new RSDLT698Property { ObjectID = "2000" };
+                Assert.True(dlt.GetNormal(last));
+                Assert.Equal("2300", last.Data.EditValue);
 
                 device.Close();
                 Assert.True(TestUtil.WaitFor(() => { lock (flags) return flags.Contains(RSDLT698_CommState.ServerDisconnect); }));
@@ -277,6 +297,8 @@ namespace DTUSystem.Tests
             Assert.Contains("OAD = [20 00 02 00]", d);
             Assert.Contains("DLT698_DATA_TYPE_UINT16 = [2200]", d);
             Assert.Contains("Error = [06]", RSDLT698.GetAPDUDescription(list));
+            // data of a type that is not picked is described empty
+            Assert.EndsWith("Data = [01]\r\n\r\n", RSDLT698.GetAPDUDescription(apdu(0x85, 0x01, 0x01, 0x20, 0x00, 0x02, 0x00, 0x01, 0x5A, 0x00, END)));
         }
 
         [Fact]
@@ -340,6 +362,11 @@ namespace DTUSystem.Tests
             string desc = picked.GetDescription();
             Assert.StartsWith("DLT698_DATA_TYPE_STRUCTURE = [2]  [02 02 01 02 11 01 11 02 03 00]\r\n", desc);
             Assert.Contains("      DLT698_DATA_TYPE_ARRAY = [2]", desc);
+
+            // selector 3 of an RSD: its two addresses
+            RSDLT698Data rsd = new RSDLT698Data(RSDLT698_DataType.DLT698_DATA_TYPE_RSD, 3);
+            rsd.DataList[1].DataList[1].EditValue = "05 01";
+            Assert.Equal(new byte[] { 0x5A, 0x03, 0x04, 0, 0, 0, 0, 0x02, 0x05, 0x01 }, rsd.BuildDataBuffer());
         }
 
         [Fact]
@@ -375,6 +402,17 @@ namespace DTUSystem.Tests
             Assert.Equal(new byte[] { 0x85, 0x01, 0x01 }, resp);
 
             o.DeviceAddr = "998877665544";
+            o.SC = true;
+            o.FunctionCode = RSDLT698_Function.LinkConnect;
+            o.DIRPRM = RSDLT698_DIRPRM.Client_Response;
+            o.SplitFrameFirstSeq = 1;
+            o.DTUID = "A1";
+            o.UserSecurityRequest = true;
+            o.Security_CipherText = "0A0B";
+            o.Serial.PortName = "/dev/ttyS1";
+            o.Serial.BaudRate = 2400;
+            o.Serial.Parity = System.IO.Ports.Parity.Even;
+            o.SerialConfig = o.Serial.ToString();
             o.CommInterface = RSDLT698_CommInterface.Remote_Net;
             o.Host = "127.0.0.1";
             o.Port = 7000;
@@ -387,6 +425,9 @@ namespace DTUSystem.Tests
             Assert.Equal(7000, back.Port);
             Assert.True(back.UserTimeStamp);
             Assert.Equal(RSDLT698_DataVerify.RN, back.Security_DataVerify);
+            Assert.Equal(new object[] { true, RSDLT698_Function.LinkConnect, RSDLT698_DIRPRM.Client_Response, 1, 300, 1, "A1", true, "0A0B" },
+                new object[] { back.SC, back.FunctionCode, back.DIRPRM, back.TimeDelayUnit, back.TimeDelayInterval, back.SplitFrameFirstSeq, back.DTUID, back.UserSecurityRequest, back.Security_CipherText });
+            Assert.Equal("/dev/ttyS1: 2400,Even,8,One;  Rts=False,Dtr=False;", back.Serial.ToString());
         }
     }
 }

@@ -324,13 +324,22 @@ namespace BelnoRel.DLT698
         {
             RSDLT698Property prop = new RSDLT698Property();
             string backup = Option.DeviceAddr;
+            RSDLT698_DeviceAddrType backupType = Option.DeviceAddrType;
             Option.DeviceAddr = "AAAAAAAAAAAA";
             Option.DeviceAddrType = RSDLT698_DeviceAddrType.Wildcard_Addr;
             prop.ObjectID = "4001";
             prop.PropertyIndex = 2;
-            bool ret = GetNormal(prop);
-            Option.DeviceAddrType = RSDLT698_DeviceAddrType.Single_Addr;
-            Option.DeviceAddr = backup;
+            bool ret;
+            // The address and its type come back also when the read fails or throws.
+            try
+            {
+                ret = GetNormal(prop);
+            }
+            finally
+            {
+                Option.DeviceAddrType = backupType;
+                Option.DeviceAddr = backup;
+            }
             if (ret == false)
                 return "";
             return BelnoRel.RSTools.ByteArrayToHexStr(prop.Data.ValueBuffer.ToArray(), false);
@@ -1166,7 +1175,7 @@ namespace BelnoRel.DLT698
                         return description;
                     }
                     RSDLT698Data data = RSDLT698Data.PickDataObject(arr.Skip(8).ToArray());
-                    description += string.Format("Data = [{0}]\r\n{1}\r\n", arr[7].ToString("X2"), data.GetDescription());
+                    description += string.Format("Data = [{0}]\r\n{1}\r\n", arr[7].ToString("X2"), data?.GetDescription());
                 }
                 if (arr[1] == 0x02)
                 {
@@ -1271,7 +1280,8 @@ namespace BelnoRel.DLT698
             byte[] recv = token.RecvEventArg.Buffer;
             int len = token.RecvEventArg.BytesTransferred;
             RSDLT698Frame f = new RSDLT698Frame();
-            int index = f.PickFrame(recv);
+            // Only the bytes of this receive: the buffer is reused and holds older ones after them.
+            int index = f.PickFrame(recv.Take(len).ToArray());
             if (index == -1)
             {
                 if (token.UserObject == null)

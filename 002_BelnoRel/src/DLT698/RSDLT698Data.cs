@@ -734,7 +734,7 @@ namespace BelnoRel.DLT698
                             Buffer.BlockCopy(DataBuffer, 1, ValueBuffer, 0, ValueBuffer.Length);
                             return DataBuffer;
                         }
-                        if (c == 4 || c == 5)
+                        if (c == 3 || c == 4 || c == 5)
                         {
                             buffer.AddRange(data.DataList[0].BuildDataBuffer().Skip(1).ToArray());
                             buffer.AddRange(data.DataList[1].BuildDataBuffer().Skip(1).ToArray());

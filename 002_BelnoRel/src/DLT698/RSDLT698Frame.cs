@@ -224,12 +224,14 @@ namespace BelnoRel.DLT698
 
                         #region 取出帧长度
                         len = ((src[i + 2] & 0x3F) * 256 + src[i + 1]);
+                        // A stray start byte whose length runs past the data does not end the search.
                         if (srcLen < len + 2 + i)
-                            return -1;
+                            continue;
                         #endregion
 
                         #region 取出帧
-                        if (src[i + len + 1] == 0x16)
+                        // The length must cover the header up to its check sequence.
+                        if (src[i + len + 1] == 0x16 && len >= (src[i + 4] & 0x0F) + 10)
                         {
                             frameLen = len + 2;
                             return i;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
+using System.IO.Ports;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
@@ -808,13 +809,11 @@ namespace BelnoRel.DLT698
             }
             var doc = XDocument.Load(fullFileName);
             var root = doc.Root;
-            // Every element read below must exist. Element returns null for an absent name, and
-            // reading its Value then throws. A file saved while one of these properties was null
-            // cannot be loaded back.
+            // Every element read below must exist, but DTUID's. Element returns null for an absent
+            // name, and reading its Value then throws. A file saved while one of the other
+            // properties was null cannot be loaded back.
             var ele = root.Element("General");
-            // Only the properties assigned below are restored. Other saved values are left at
-            // whatever the object already held, such as DTUID, SC, DIRPRM, FunctionCode, the time
-            // delay fields, SplitFrameFirstSeq, SerialConfig and Security_CipherText.
+            // Every property that SaveConfig writes is restored.
             DeviceAddr = (string) ele.Element("DeviceAddr").Value;
             // Enum.Parse needs the stored text to match an enum member name and throws otherwise.
             DeviceAddrType =
@@ -855,6 +854,28 @@ namespace BelnoRel.DLT698
             Security_SID_Data = Convert.ToString(ele.Element("Security_SID_Data").Value);
             Security_RN = Convert.ToString(ele.Element("Security_RN").Value);
             Security_MAC = Convert.ToString(ele.Element("Security_MAC").Value);
+            Security_CipherText = Convert.ToString(ele.Element("Security_CipherText").Value);
+            UserSecurityRequest = Convert.ToBoolean(ele.Element("UserSecurityRequest").Value);
+            DIRPRM = (RSDLT698_DIRPRM) Enum.Parse(typeof (RSDLT698_DIRPRM), (string) ele.Element("DIRPRM").Value);
+            FunctionCode = (RSDLT698_Function) Enum.Parse(typeof (RSDLT698_Function), (string) ele.Element("FunctionCode").Value);
+            SC = Convert.ToBoolean(ele.Element("SC").Value);
+            TimeDelayUnit = Convert.ToInt32(ele.Element("TimeDelayUnit").Value);
+            TimeDelayInterval = Convert.ToInt32(ele.Element("TimeDelayInterval").Value);
+            SplitFrameFirstSeq = Convert.ToInt32(ele.Element("SplitFrameFirstSeq").Value);
+            DTUBirdge = Convert.ToBoolean(ele.Element("DTUBirdge").Value);
+            // DTUID has no default, so a file saved before it was set has no element for it.
+            DTUID = (string) ele.Element("DTUID");
+            // The serial settings come back from their saved text, as RSSerial.ToString writes it:
+            // "COM1: 9600,None,8,One;  Rts=False,Dtr=False;".
+            SerialConfig = Convert.ToString(ele.Element("SerialConfig").Value);
+            string[] serial = SerialConfig.Split(new[] { ";  Rts=", ",Dtr=", ": ", ",", ";" }, StringSplitOptions.None);
+            Serial.PortName = serial[0];
+            Serial.BaudRate = Convert.ToInt32(serial[1]);
+            Serial.Parity = (Parity) Enum.Parse(typeof (Parity), serial[2]);
+            Serial.DataBits = Convert.ToInt32(serial[3]);
+            Serial.StopBits = (StopBits) Enum.Parse(typeof (StopBits), serial[4]);
+            Serial.RtsEnable = Convert.ToBoolean(serial[5]);
+            Serial.DtrEnable = Convert.ToBoolean(serial[6]);
         }
 
         public void AddMAC(List<byte> txAPDU)
