@@ -44,6 +44,10 @@ namespace DTUSystem.Tests
                 Assert.True(TestUtil.WaitFor(() => { lock (received) return received.Contains(4); }));
                 s.ClearAvailable();
                 Assert.Null(s.WaitForData(0));
+                // with no time limit the wait ends when Stop is called
+                System.Threading.Tasks.Task<byte[]> wait = System.Threading.Tasks.Task.Run(() => s.WaitForData(-1));
+                Assert.True(TestUtil.WaitFor(() => { s.Stop(); return wait.IsCompleted; }, 3000));
+                Assert.Null(wait.Result);
                 peer.Close();
             }
             finally
@@ -62,7 +66,10 @@ namespace DTUSystem.Tests
             {
                 string answer = null;
                 s.OnReceiveFrom += (o, e) => answer = Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred);
-                Assert.True(s.PostSendTo("ping", "127.0.0.1", ((IPEndPoint)peer.Client.LocalEndPoint).Port));
+                // a datagram too large to send fails after one retry, and the next one is sent
+                int port = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
+                s.PostSendTo(new byte[70000], 0, 70000, "127.0.0.1", port);
+                Assert.True(TestUtil.WaitFor(() => s.PostSendTo("ping", "127.0.0.1", port)));
                 IPEndPoint from = null;
                 peer.Client.ReceiveTimeout = 3000;
                 Assert.Equal("ping", Encoding.UTF8.GetString(peer.Receive(ref from)));

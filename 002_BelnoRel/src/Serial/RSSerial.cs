@@ -288,6 +288,7 @@ namespace BelnoRel.Serial
             config.Text = "RSSerial Config";
             config.pg.SelectedObject = this;
             config.ShowDialog();
+            config.Dispose();
         }
         /// <summary>
         /// Hides rather than overrides ToString, so this text is only produced through an

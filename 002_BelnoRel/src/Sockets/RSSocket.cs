@@ -25,6 +25,7 @@ namespace BelnoRel.Sockets
         private bool m_outSend = false;
         private bool m_closed = false;
         private bool m_asyncRecv = false;
+        private bool m_sendToRetried = false;
         private byte[] m_recvData = new byte[0];
 
         /// <summary>
@@ -127,32 +128,38 @@ namespace BelnoRel.Sockets
         }
         /// <summary>
         /// After the first successful datagram send, starts the receive-from loop unless it is
-        /// already running. A failed send is retried with a new argument object that replaces the
-        /// shared one.
+        /// already running. A failed send is retried once, unless the socket was closed, with a
+        /// new argument object that replaces the shared one; a second failure ends the send.
         /// </summary>
         private bool processSendTo(SocketAsyncEventArgs e)
         {
             if (e.SocketError == SocketError.Success)
             {
                 m_outSend = false;
+                m_sendToRetried = false;
                 if (m_recvEventArg.LastOperation != SocketAsyncOperation.ReceiveFrom)
                     if (!this.ReceiveFromAsync(m_recvEventArg))
                         processReceiveFrom(m_recvEventArg);
                 return true;
             }
-            else
+            else if (!m_sendToRetried && !m_closed && e.SocketError != SocketError.OperationAborted)
             {
+                m_sendToRetried = true;
                 SocketAsyncEventArgs se = new SocketAsyncEventArgs();
                 se.Completed += new EventHandler<SocketAsyncEventArgs>(onIOCompletedEvent);
                 se.UserToken = this;
-                se.SetBuffer(e.Buffer, 0, e.Buffer.Length);
+                se.SetBuffer(e.Buffer, e.Offset, e.Count);
                 se.RemoteEndPoint = e.RemoteEndPoint;
                 m_sendEventArg = se;
+                e.Dispose();
                 bool valueResult = this.SendToAsync(se);
                 if (!valueResult)
                     return this.processSendTo(se);
                 return true;
             }
+            m_sendToRetried = false;
+            m_outSend = false;
+            return false;
         }
 
         /// <summary>
@@ -290,9 +297,9 @@ namespace BelnoRel.Sockets
             this.OnReceive = null;
             this.OnReceiveFrom = null;
 
-            // Without a message pump it uses a single blocking wait; otherwise it polls in 20 ms
-            // steps and calls handleMessage between them.
-            if (this.m_asyncRecv && handleMessage == null)
+            // Without a message pump a timed wait is a single blocking wait; otherwise, and for -1
+            // so that Stop ends it, it polls in 20 ms steps and calls handleMessage between them.
+            if (this.m_asyncRecv && handleMessage == null && millisecondsTimeout != -1)
             {
                 //确保禁掉奇怪的事件后使用
                 if (m_eventRecv.WaitOne(millisecondsTimeout))
@@ -341,9 +348,8 @@ namespace BelnoRel.Sockets
             {
                 if (m_asyncRecv)
                 {
-                    byte[] data = new byte[m_recvData.Length];
-                    Buffer.BlockCopy(m_recvData, 0, data, 0, data.Length);
-                    return data;
+                    // The block is read once, as a receive may put a new one in its place.
+                    return m_recvData.ToArray();
                 }
 
                 int len = this.Available;

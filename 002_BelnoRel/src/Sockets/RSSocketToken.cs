@@ -44,12 +44,12 @@ namespace BelnoRel.Sockets
             GC.SuppressFinalize(this);
         }
         /// <summary>
-        /// Guarded so a second call does nothing. On the finalizer path it still touches other
-        /// managed objects.
+        /// Guarded so a second call does nothing. The finalizer path touches no other managed
+        /// objects, which may be finalized already.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            if (m_disposed)
+            if (m_disposed || !disposing)
                 return;
 
             RecvEvent.Close();
