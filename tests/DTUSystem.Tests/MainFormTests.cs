@@ -182,6 +182,8 @@ namespace DTUSystem.Tests
                 CDTUMeter meter = (CDTUMeter)dtu.Nodes[0].Tag;
                 Assert.Equal("000000000099", meter.MID);
                 Assert.Equal(2, meter.ProtocolType);
+                // the reload after the dialog keeps the one server form
+                Assert.Single(((TabControl)TestUtil.Get(form, "tabControl1")).TabPages[2].Controls);
             }
             finally
             {
