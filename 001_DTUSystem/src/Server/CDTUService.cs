@@ -257,7 +257,7 @@ namespace DTUSystem.Server
                 foreach (KeyValuePair<byte[], CSocketInfo> item in m_dtuList)
                 {
                     CSocketInfo value2 = item.Value;
-                    if ((DateTime.Now - value2.SessinoTime).TotalMinutes > 10.0)
+                    if ((DateTime.Now - value2.SessionTime).TotalMinutes > 10.0)
                     {
                         l.Add(item.Value);
                     }
@@ -492,7 +492,7 @@ namespace DTUSystem.Server
                 else
                 {
                     pdtu.TokenClient = pclient.Token;
-                    pdtu.SessinoTime = DateTime.Now;
+                    pdtu.SessionTime = DateTime.Now;
                     unlockClientSocketInfo(pclient);
                     OnEvent?.Invoke(this, CEnumEvent.sfClientAsk, pdtu, msg, 19, dlen);
                     // Released before the send, so that a DTU answering at once is not refused.
@@ -640,10 +640,10 @@ namespace DTUSystem.Server
                     {
                         return;
                     }
-                    pdtu.ResopnTime = DateTime.Now;
+                    pdtu.ResponseTime = DateTime.Now;
                     if (dlen == 3 && msg[19] == 'R' && msg[20] == 'E' && msg[21] == 'G')
                     {
-                        pdtu.SessinoTime = DateTime.Now;
+                        pdtu.SessionTime = DateTime.Now;
                         OnEvent?.Invoke(this, CEnumEvent.sfDeviceAsk, pdtu, msg, 19, dlen);
                         byte[] okMsg = new byte[30];
                         okMsg[0] = (byte)'~';

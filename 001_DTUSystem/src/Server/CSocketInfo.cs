@@ -13,8 +13,8 @@ namespace DTUSystem.Server
         public RSSocketToken Token;
         public RSSocketToken TokenClient;
         public DateTime LogTime;   //登录时间 
-        public DateTime SessinoTime; //会话时间
-        public DateTime ResopnTime; //回应时间
+        public DateTime SessionTime; //会话时间
+        public DateTime ResponseTime; //回应时间
         public int ReqSeq;
         public int OutOperate;
         public bool Closing;

@@ -74,7 +74,7 @@ namespace DTUSystem {
                 ListViewItem item = lv.Items.Add(RSTools.ByteArrayToHexStr(psi.KeyInfo, false));
                 item.SubItems.Add(Convert.ToString(psi.RemoteEndPoint));
                 item.SubItems.Add(psi.LogTime.ToString("yyyy-MM-dd HH:mm:ss"));
-                item.SubItems.Add(psi.SessinoTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                item.SubItems.Add(psi.SessionTime.ToString("yyyy-MM-dd HH:mm:ss"));
                 item.Tag = psi;
             }
             lv.EndUpdate();
