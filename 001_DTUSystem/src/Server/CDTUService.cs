@@ -173,11 +173,11 @@ namespace DTUSystem.Server
             {
                 lock (m_dtuLogList)
                 {
-                    foreach (var var in m_dtuLogList)
+                    foreach (var logToken in m_dtuLogList)
                     {
-                        if (var == token)
+                        if (logToken == token)
                         {
-                            m_dtuLogList.Remove(var);
+                            m_dtuLogList.Remove(logToken);
                             return;
                         }
                     }
@@ -189,7 +189,7 @@ namespace DTUSystem.Server
             }
         }
 
-        private void outDUTLog(RSSocketToken dtuToken, bool tx)
+        private void outDTULog(RSSocketToken dtuToken, bool tx)
         {
             void postLog(RSSocketToken logToken)
             {
@@ -205,24 +205,24 @@ namespace DTUSystem.Server
             var id = RSTools.ByteArrayToHexStr(psi.KeyInfo, 0, psi.KeyInfo.Length, false);
             lock (m_dtuLogList)
             {
-                foreach (var var in m_dtuLogList)
+                foreach (var logToken in m_dtuLogList)
                 {
                     allFilter = false;
-                    if (var.UserObject == null)
+                    if (logToken.UserObject == null)
                         allFilter = true;
-                    var filter = (List<string>)var.UserObject;
+                    var filter = (List<string>)logToken.UserObject;
                     if (filter.Count <= 0)
                         allFilter = true;
                     if (allFilter)
                     {
-                        postLog(var);
+                        postLog(logToken);
                         continue;
                     }
                     foreach (var i in filter)
                     {
                         if (i != id)
                             continue;
-                        postLog(var);
+                        postLog(logToken);
                         break;
                     }
                 }
@@ -251,21 +251,20 @@ namespace DTUSystem.Server
 
         public void CheckConnection()
         {
-            List<CSocketInfo> l = new List<CSocketInfo>();
+            List<CSocketInfo> idle = new List<CSocketInfo>();
             lock (lockDTU)
             {
                 foreach (KeyValuePair<byte[], CSocketInfo> item in m_dtuList)
                 {
-                    CSocketInfo value2 = item.Value;
-                    if ((DateTime.Now - value2.SessionTime).TotalMinutes > 10.0)
+                    if ((DateTime.Now - item.Value.SessionTime).TotalMinutes > 10.0)
                     {
-                        l.Add(item.Value);
+                        idle.Add(item.Value);
                     }
                 }
             }
-            foreach (CSocketInfo item2 in l)
+            foreach (CSocketInfo psi in idle)
             {
-                ShutdownDevice(item2);
+                ShutdownDevice(psi);
             }
         }
 
@@ -375,15 +374,15 @@ namespace DTUSystem.Server
         private void onClientClose(object sender, RSSocketToken token)
         {
             OnEvent?.Invoke(token, CEnumEvent.sfCloseSocket, null, null, 0, 0);
-            CSocketInfo cSocketInfo = null;
+            CSocketInfo psi = null;
             try
             {
-                cSocketInfo = lockClientSocketInfo(token, true);
-                if (cSocketInfo == null)
+                psi = lockClientSocketInfo(token, true);
+                if (psi == null)
                 {
                     return;
                 }
-                unlockClientSocketInfo(cSocketInfo);
+                unlockClientSocketInfo(psi);
             }
             catch (Exception ex)
             {
@@ -439,7 +438,7 @@ namespace DTUSystem.Server
                 {
                     return;
                 }
-                outDUTLog(token, true);
+                outDTULog(token, true);
                 pclient = lockClientSocketInfo(token, false);
                 if (pclient == null)
                 {
@@ -478,14 +477,14 @@ namespace DTUSystem.Server
                     }
                     else
                     {
-                        byte[] noOnline = new byte[30];
-                        noOnline[0] = (byte)'~';
-                        Buffer.BlockCopy(did, 0, noOnline, 5, 12);
-                        noOnline[17] = 0;
-                        noOnline[18] = 7;
-                        Buffer.BlockCopy(Encoding.UTF8.GetBytes("No Busy"), 0, noOnline, 19, 7);
-                        noOnline[26] = (byte)'~';
-                        m_clientServer.PostSend(pclient.Token, noOnline, 0, 27);
+                        byte[] noBusy = new byte[30];
+                        noBusy[0] = (byte)'~';
+                        Buffer.BlockCopy(did, 0, noBusy, 5, 12);
+                        noBusy[17] = 0;
+                        noBusy[18] = 7;
+                        Buffer.BlockCopy(Encoding.UTF8.GetBytes("No Busy"), 0, noBusy, 19, 7);
+                        noBusy[26] = (byte)'~';
+                        m_clientServer.PostSend(pclient.Token, noBusy, 0, 27);
                         unlockClientSocketInfo(pclient);
                     }
                 }
@@ -513,15 +512,15 @@ namespace DTUSystem.Server
             {
                 return;
             }
-            CSocketInfo cSocketInfo = null;
+            CSocketInfo psi = null;
             try
             {
-                cSocketInfo = lockDTUSocketInfo(((CSocketInfo)token.UserObject).KeyInfo, true, (CSocketInfo)token.UserObject);
-                if (cSocketInfo == null)
+                psi = lockDTUSocketInfo(((CSocketInfo)token.UserObject).KeyInfo, true, (CSocketInfo)token.UserObject);
+                if (psi == null)
                 {
                     return;
                 }
-                unlockDTUSocketInfo(cSocketInfo);
+                unlockDTUSocketInfo(psi);
             }
             catch (Exception ex)
             {
@@ -588,28 +587,28 @@ namespace DTUSystem.Server
                     did = new byte[12];
                     Buffer.BlockCopy(msg, 5, did, 0, 12);
                     Buffer.BlockCopy(did, 0, pdtu.KeyInfo, 0, 12);
-                    CSocketInfo cSocketInfo = null;
+                    CSocketInfo oldDTU = null;
                     lock (lockDTU)
                     {
-                        if (m_dtuList.TryGetValue(did, out cSocketInfo))
+                        if (m_dtuList.TryGetValue(did, out oldDTU))
                         {
                             m_dtuList.Remove(did);
-                            m_dtuServer.CloseSocket(cSocketInfo.Token);
-                            cSocketInfo.Closing = true;
-                            if (cSocketInfo.OutOperate == 0)
+                            m_dtuServer.CloseSocket(oldDTU.Token);
+                            oldDTU.Closing = true;
+                            if (oldDTU.OutOperate == 0)
                             {
-                                cSocketInfo.OutOperate = 1;
+                                oldDTU.OutOperate = 1;
                             }
                             else
                             {
-                                cSocketInfo = null;
+                                oldDTU = null;
                             }
                         }
                         m_dtuList.Add(did, pdtu);
                     }
-                    if (cSocketInfo != null)
+                    if (oldDTU != null)
                     {
-                        OnEvent?.Invoke(this, CEnumEvent.sfCloseDevice, cSocketInfo, null, 0, 0);
+                        OnEvent?.Invoke(this, CEnumEvent.sfCloseDevice, oldDTU, null, 0, 0);
                     }
                     return true;
                 }
@@ -628,7 +627,7 @@ namespace DTUSystem.Server
                 {
                     return;
                 }
-                outDUTLog(token, false);
+                outDTULog(token, false);
                 do
                 {
                     dlen = msg[17] * 256 + msg[18];
