@@ -153,7 +153,7 @@ namespace DTUSystem.Common
         public string Comment = "";
         public List<CDTUMeterData> DataList = new List<CDTUMeterData>();
 
-        public string ProducttKey;
+        public string ProductKey;
         public string DeviceName;
         public string DeviceSecret;
         public int PowerStatus;
@@ -527,11 +527,11 @@ namespace DTUSystem.Common
                         meter.SchemID = reader.GetInt16(6);
                         if (reader.IsDBNull(7))
                         {
-                            meter.ProducttKey="";
+                            meter.ProductKey="";
                         }
                         else
                         {
-                            meter.ProducttKey = reader.GetString(7);
+                            meter.ProductKey = reader.GetString(7);
                         }
                         if (reader.IsDBNull(8))
                         {
