@@ -50,27 +50,26 @@ namespace DTUSystem.Common
                 m_serial.Write(buf, 0, buf.Length);
                 return;
             }
-            List<byte> serialBytes = new List<byte>();
+            List<byte> frame = new List<byte>();
             int len = buf.Length;
-            serialBytes.Add(0x7e);
-            serialBytes.AddRange(RSTools.HexStrToByteArray(m_did.PadLeft(32, '0')));
-            serialBytes.Add((byte)(len / 256));
-            serialBytes.Add((byte)(len % 256));
-            serialBytes.AddRange(buf);
-            serialBytes.Add(0x7e);
+            frame.Add(0x7e);
+            frame.AddRange(RSTools.HexStrToByteArray(m_did.PadLeft(32, '0')));
+            frame.Add((byte)(len / 256));
+            frame.Add((byte)(len % 256));
+            frame.AddRange(buf);
+            frame.Add(0x7e);
 
             // Remote frame layout: 0x7E, then the DID padded to 32 hex digits as 16 bytes, a
             // big-endian 2-byte payload length, the payload, and a closing 0x7E. A 300-byte
             // payload gives length bytes 0x01 0x2C. A payload over 65535 bytes would not fit the
             // length field.
-            m_socket.Send(serialBytes.ToArray(), serialBytes.Count, SocketFlags.None);
+            m_socket.Send(frame.ToArray(), frame.Count, SocketFlags.None);
         }
         private byte[] mac_recv()
         {
             if (m_local)
             {
-                int len = 0;
-                len = m_serial.BytesToRead;
+                int len = m_serial.BytesToRead;
                 if (len <= 0)
                     return null;
                 byte[] buf = new byte[len];
@@ -79,18 +78,15 @@ namespace DTUSystem.Common
             }
             else
             {
-                int len = 0;
-                byte[] serialBytes = m_socket.WaitForData(0, null);
-                if (serialBytes == null)
+                byte[] frame = m_socket.WaitForData(0, null);
+                if (frame == null)
                     return null;
-                len = serialBytes.Length;
                 // Bytes 17 and 18 hold the big-endian payload length after the 0x7E and the 16 DID
-                // bytes, so a reply shorter than 19 bytes throws here. The length just taken from
-                // the array is overwritten by this field.
-                len = (serialBytes[17] * 256 + serialBytes[18]);
+                // bytes, so a reply shorter than 19 bytes throws here.
+                int len = frame[17] * 256 + frame[18];
                 // Take stops at the array end, so a truncated reply gives a shorter payload than
                 // the length field states.
-                byte[] buf = serialBytes.Skip(19).Take(len).ToArray();
+                byte[] buf = frame.Skip(19).Take(len).ToArray();
                 // The DTU answers with a short ASCII text instead of meter data when the meter
                 // side is unreachable. The error is kept in m_macError so the caller can report it
                 // instead of a plain timeout.
@@ -245,7 +241,7 @@ namespace DTUSystem.Common
             if (m_socket != null)
                 m_socket.Close();
             // The read mode selects both the transport and the matching reply timeout.
-            m_local = Option.ReadMode == CDTUSystem_ReadMode.DTU_Remote_Read ? false : true;
+            m_local = Option.ReadMode != CDTUSystem_ReadMode.DTU_Remote_Read;
             m_timeout = (Option.ReadMode == CDTUSystem_ReadMode.DTU_Remote_Read) ? Option.WaitTimeOut_Remote : Option.WaitTimeOut_Local;
             if (m_local)
             {
@@ -369,35 +365,35 @@ namespace DTUSystem.Common
             }
             bool dlt698Comm()
             {
-                RSDLT698 util = new RSDLT698();
-                util.Option.DeviceAddr = meter.MID;
-                util.Option.Attempt = Option.Attempts;
-                util.DoMac += new EventHandler<RSMacLayer>(this.doMac);
+                RSDLT698 client = new RSDLT698();
+                client.Option.DeviceAddr = meter.MID;
+                client.Option.Attempt = Option.Attempts;
+                client.DoMac += new EventHandler<RSMacLayer>(this.doMac);
 
-                RSDLT698Property pType = new RSDLT698Property();
-                pType.ObjectID = ri.DI698;
+                RSDLT698Property property = new RSDLT698Property();
+                property.ObjectID = ri.DI698;
                 // Property 2 is read as the value of the object.
-                pType.PropertyIndex = 2;
+                property.PropertyIndex = 2;
                 try
                 {
-                    if (!util.GetNormal(pType))
+                    if (!client.GetNormal(property))
                     {
                         meterData.ReadResult = 0;
                         if (m_macError.Length == 0)
-                            meterData.Error = "wait timeout " + pType.GetError.ToString();
+                            meterData.Error = "wait timeout " + property.GetError.ToString();
                         else meterData.Error = m_macError;
                         return false;
                     }
-                    if (pType.Data == null)
+                    if (property.Data == null)
                     {
                         meterData.ReadResult = 0;
                         meterData.Error = "wait timeout";
                         return false;
                     }
                     meterData.ReadResult = 1;
-                    if (pType.Data.DataType == RSDLT698_DataType.DLT698_DATA_TYPE_ARRAY)
+                    if (property.Data.DataType == RSDLT698_DataType.DLT698_DATA_TYPE_ARRAY)
                     {
-                        foreach (RSDLT698Data dt in pType.Data.DataList)
+                        foreach (RSDLT698Data dt in property.Data.DataList)
                         {
                             // Each array element is taken as an integer scaled by 100, so 12345
                             // becomes "123.45". The values are appended with '|' to whatever
@@ -407,7 +403,7 @@ namespace DTUSystem.Common
                             meterData.DataValue += (val + "|");
                         }
                     }
-                    else meterData.DataValue = pType.Data.EditValue;
+                    else meterData.DataValue = property.Data.EditValue;
                     return true;
                 }
                 catch (Exception ex)
