@@ -122,24 +122,13 @@ namespace DTUSystem.Common
             string path2 = filePath + "Data\\Option.xml";
             string path3 = filePath + "Data\\Host.txt";
 
-            XDocument xdoc = new XDocument();
-
             XElement root = new XElement("DTUSytemOption");
             XElement option = new XElement("General");
             //添加属性参数
             foreach (PropertyInfo item in this.GetType().GetProperties())
             {
-                Boolean isNeed = true;
-                foreach (CustomAttributeData attr in item.CustomAttributes)
-                {
-                    String name = attr.ToString();
-                }
-                if (isNeed == true)
-                {
-                    String pName = item.Name;
-                    Object obj = item.GetValue(this, null);
-                    option.SetElementValue(item.Name, obj);
-                }
+                Object obj = item.GetValue(this, null);
+                option.SetElementValue(item.Name, obj);
             }
             root.Add(option);
             root.Save(path2);//保存配置
@@ -180,9 +169,9 @@ namespace DTUSystem.Common
                 ReadMode = (CDTUSystem_ReadMode)Enum.Parse(typeof(CDTUSystem_ReadMode), config.Element("ReadMode").Value);
                 Attempts = Convert.ToInt32(config.Element("Attempts").Value);
                 Loops = Convert.ToInt32(config.Element("Loops").Value);
-                DefautSchem = Convert.ToString(config.Element("DefautSchem").Value);
+                DefautSchem = config.Element("DefautSchem").Value;
                WaitTimeOut_Local = Convert.ToInt32(config.Element("WaitTimeOut_Local").Value);
-                RemoteHost = Convert.ToString(config.Element("RemoteHost").Value);
+                RemoteHost = config.Element("RemoteHost").Value;
                 WaitTimeOut_Remote = Convert.ToInt32(config.Element("WaitTimeOut_Remote").Value);
                 SerialMeter.LoadConfig(path1);
                 SerialConfig = SerialMeter.ToString();
