@@ -315,7 +315,7 @@ namespace DTUSystem {
                 sbData.Text = string.Format(" DTU toal is {0},  DTU meter total is {1} ", m_dtuList.Count, d);
             }
             if (node.Tag.ToString() == "Meter root") {
-                sbData.Text = sbData.Text = string.Format(" Meter total is {0} ", node.Nodes.Count);
+                sbData.Text = string.Format(" Meter total is {0} ", node.Nodes.Count);
             }
 
             if (node.Tag is CDTU) {
@@ -464,7 +464,6 @@ namespace DTUSystem {
             setCommInfo();
         }
         private void saveSchem(string fileName) {
-            XDocument xdoc = new XDocument();
             XElement root = new XElement("DTUSytemSchem");
             XElement node = new XElement("General");
             int i = 0;
@@ -894,7 +893,6 @@ namespace DTUSystem {
                 return;
             FileStream fs = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read);
 
-            string trans1 = fs.Length.ToString();
             UInt32 pagenext = 0;
             UInt32 pagecount = 0;
             bool success = false;
@@ -931,7 +929,7 @@ namespace DTUSystem {
                     sbComm.Text = "Downloading page  " + i.ToString() + " Size 1.00(Kb)  [OK]\r\n";
                     pagenext += 0x400;
 
-                    ((SerialPort)com).Write(dataframe, 0, 1050);
+                    com.Write(dataframe, 0, 1050);
                     // Waits for a 23-byte reply. On timeout, or if byte 21 is not 1, the method
                     // returns without setting success, and the finally block reports failure.
                     if (com.WaitForData(50000, Application.DoEvents, 23) <= 0)
@@ -946,18 +944,18 @@ namespace DTUSystem {
                 Array.Clear(dataframe, 0, 2000);
                 Buffer.BlockCopy(RSTools.HexStrToByteArray("7E 01 02 00 00 00 00 00 00 00 00 00 00 00 01 53 07 00 01 01 7E"), 0, dataframe, 0, 21);
 
-                ((SerialPort)com).Write(dataframe, 0, 21);
+                com.Write(dataframe, 0, 21);
 
                 // The pause gives the device time to take the final frame before the port is
                 // closed.
                 Thread.Sleep(2000);
 
-                ((SerialPort)com).Close();
+                com.Close();
 
                 sbComm.Text = "Update Firmware Successful!\r\n";
                 success = true;
             } finally {
-                ((SerialPort)com).Close();
+                com.Close();
                 fs.Dispose();
                 fs.Close();
                 if (success == false) {
