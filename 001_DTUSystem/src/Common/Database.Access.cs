@@ -795,7 +795,7 @@ namespace DTUSystem.Common
                     string sql = "update dtu_meter set dtu_id =@did, ptype =@pType where meter_id=@mid";
                     cm.CommandText = sql;
                     cm.Parameters.Clear();
-                    cm.Parameters.AddWithValue("@dtu_id", meter.DID);
+                    cm.Parameters.AddWithValue("@did", meter.DID);
                     cm.Parameters.AddWithValue("@pType", meter.ProtocolType);
                     cm.Parameters.AddWithValue("@mid", meter.MID);
                     cm.ExecuteNonQuery();
@@ -824,15 +824,15 @@ namespace DTUSystem.Common
                     // The grouping yields each distinct read time once. read_datetime is read as
                     // text, so the descending order is by string, which matches time order only
                     // when every stamp has the same fixed-width layout.
-                    string w = "select read_datetime from dtu_meter_data group by read_datetime order by read_datetime DESC";
-                    cm.CommandText = w;
+                    string sql = "select read_datetime from dtu_meter_data group by read_datetime order by read_datetime DESC";
+                    cm.CommandText = sql;
                     cm.Parameters.Clear();
-                    OleDbDataReader r = cm.ExecuteReader();
-                    while (r.Read())
+                    OleDbDataReader reader = cm.ExecuteReader();
+                    while (reader.Read())
                     {
-                        list.Add(r.GetString(0));
+                        list.Add(reader.GetString(0));
                     }
-                    r.Close();
+                    reader.Close();
                 }
                 catch (Exception e)
                 {
