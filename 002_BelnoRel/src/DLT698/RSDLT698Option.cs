@@ -814,11 +814,11 @@ namespace BelnoRel.DLT698
             // properties was null cannot be loaded back.
             var ele = root.Element("General");
             // Every property that SaveConfig writes is restored.
-            DeviceAddr = (string) ele.Element("DeviceAddr").Value;
+            DeviceAddr = ele.Element("DeviceAddr").Value;
             // Enum.Parse needs the stored text to match an enum member name and throws otherwise.
             DeviceAddrType =
                 (RSDLT698_DeviceAddrType)
-                    Enum.Parse(typeof (RSDLT698_DeviceAddrType), (string) ele.Element("DeviceAddrType").Value);
+                    Enum.Parse(typeof (RSDLT698_DeviceAddrType), ele.Element("DeviceAddrType").Value);
             // The values go through the property setters, so their range rules apply again on
             // load. An out-of-range logical address, client address or sequence number read from
             // the file becomes 0.
@@ -826,12 +826,12 @@ namespace BelnoRel.DLT698
             ClientAddr = Convert.ToInt32(ele.Element("ClientAddr").Value);
             // Assigning CommInterface also switches which connection fields the grid shows.
             CommInterface =
-                (RSDLT698_CommInterface) Enum.Parse(typeof (RSDLT698_CommInterface), (string) ele.Element("CommInterface").Value);
-            Host = Convert.ToString(ele.Element("Host").Value);
+                (RSDLT698_CommInterface) Enum.Parse(typeof (RSDLT698_CommInterface), ele.Element("CommInterface").Value);
+            Host = ele.Element("Host").Value;
             Port = Convert.ToInt32(ele.Element("Port").Value);
-            LocalHost = Convert.ToString(ele.Element("LocalHost").Value);
+            LocalHost = ele.Element("LocalHost").Value;
             LocalPort = Convert.ToInt32(ele.Element("LocalPort").Value);
-            ServerPriority = (RSDLT698_ServerPriority)Enum.Parse(typeof (RSDLT698_ServerPriority), (string) ele.Element("ServerPriority").Value);
+            ServerPriority = (RSDLT698_ServerPriority)Enum.Parse(typeof (RSDLT698_ServerPriority), ele.Element("ServerPriority").Value);
             // UserTimeStamp is set through its setter, which also shows or hides the delay fields.
             UserTimeStamp = Convert.ToBoolean(ele.Element("UserTimeStamp").Value);
             ServerFirstSeq = Convert.ToInt32(ele.Element("ServerFirstSeq").Value);
@@ -846,18 +846,18 @@ namespace BelnoRel.DLT698
             // Setting SecurityTextType and Security_DataVerify here also updates which security
             // fields the grid shows.
             SecurityTextType =
-                (RSDLT698_SecurityText) Enum.Parse(typeof (RSDLT698_SecurityText), (string) ele.Element("SecurityTextType").Value);
+                (RSDLT698_SecurityText) Enum.Parse(typeof (RSDLT698_SecurityText), ele.Element("SecurityTextType").Value);
             Security_DataVerify =
                 (RSDLT698_DataVerify)
-                    Enum.Parse(typeof (RSDLT698_DataVerify), (string) ele.Element("Security_DataVerify").Value);
-            Security_SID_ID = Convert.ToString(ele.Element("Security_SID_ID").Value);
-            Security_SID_Data = Convert.ToString(ele.Element("Security_SID_Data").Value);
-            Security_RN = Convert.ToString(ele.Element("Security_RN").Value);
-            Security_MAC = Convert.ToString(ele.Element("Security_MAC").Value);
-            Security_CipherText = Convert.ToString(ele.Element("Security_CipherText").Value);
+                    Enum.Parse(typeof (RSDLT698_DataVerify), ele.Element("Security_DataVerify").Value);
+            Security_SID_ID = ele.Element("Security_SID_ID").Value;
+            Security_SID_Data = ele.Element("Security_SID_Data").Value;
+            Security_RN = ele.Element("Security_RN").Value;
+            Security_MAC = ele.Element("Security_MAC").Value;
+            Security_CipherText = ele.Element("Security_CipherText").Value;
             UserSecurityRequest = Convert.ToBoolean(ele.Element("UserSecurityRequest").Value);
-            DIRPRM = (RSDLT698_DIRPRM) Enum.Parse(typeof (RSDLT698_DIRPRM), (string) ele.Element("DIRPRM").Value);
-            FunctionCode = (RSDLT698_Function) Enum.Parse(typeof (RSDLT698_Function), (string) ele.Element("FunctionCode").Value);
+            DIRPRM = (RSDLT698_DIRPRM) Enum.Parse(typeof (RSDLT698_DIRPRM), ele.Element("DIRPRM").Value);
+            FunctionCode = (RSDLT698_Function) Enum.Parse(typeof (RSDLT698_Function), ele.Element("FunctionCode").Value);
             SC = Convert.ToBoolean(ele.Element("SC").Value);
             TimeDelayUnit = Convert.ToInt32(ele.Element("TimeDelayUnit").Value);
             TimeDelayInterval = Convert.ToInt32(ele.Element("TimeDelayInterval").Value);
@@ -867,7 +867,7 @@ namespace BelnoRel.DLT698
             DTUID = (string) ele.Element("DTUID");
             // The serial settings come back from their saved text, as RSSerial.ToString writes it:
             // "COM1: 9600,None,8,One;  Rts=False,Dtr=False;".
-            SerialConfig = Convert.ToString(ele.Element("SerialConfig").Value);
+            SerialConfig = ele.Element("SerialConfig").Value;
             string[] serial = SerialConfig.Split(new[] { ";  Rts=", ",Dtr=", ": ", ",", ";" }, StringSplitOptions.None);
             Serial.PortName = serial[0];
             Serial.BaudRate = Convert.ToInt32(serial[1]);

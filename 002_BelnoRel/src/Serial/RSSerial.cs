@@ -301,10 +301,8 @@ namespace BelnoRel.Serial
 
         public void SaveConfig(string fileName)
         {
-            string strFlie = fileName;
-            XDocument resNodeDoc = new XDocument();
-            XElement resNode = new XElement("SerialConfig");
-            XElement limNode = new XElement("General");
+            XElement root = new XElement("SerialConfig");
+            XElement general = new XElement("General");
             // Saves every public property, inherited ones included, except those marked
             // Browsable(false); each value goes under General as a child element named after the
             // property.
@@ -328,11 +326,11 @@ namespace BelnoRel.Serial
                 if (check == true)
                 {
                     object value = p.GetValue(this, null);
-                    limNode.SetElementValue(p.Name, value);
+                    general.SetElementValue(p.Name, value);
                 }
             }
-            resNode.Add(limNode);
-            resNode.Save(strFlie);
+            root.Add(general);
+            root.Save(fileName);
         }
 
         /// <summary>
@@ -341,11 +339,10 @@ namespace BelnoRel.Serial
         /// </summary>
         public void LoadConfig(string fileName)
         {
-            string strFlie = fileName;
-            if (!File.Exists(strFlie))
+            if (!File.Exists(fileName))
                 return;
 
-            XElement root = XDocument.Load(strFlie).Root;
+            XElement root = XDocument.Load(fileName).Root;
             XElement general = root.Element("General");
 
             PortName = general.Element("PortName").Value;
