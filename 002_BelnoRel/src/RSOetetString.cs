@@ -51,13 +51,13 @@ namespace BelnoRel
 
         public static RSOetetString PickOetetString(byte[] full)
         {
-            int i_len = (int)full[0];
+            int i_len = full[0];
             int i_skiplen = 1;
             // A first byte of 128 or more counts the length bytes that follow rather than being
             // the length itself.
             if (i_len >= 128)
             {
-                int i_lenlen = (int)full[0] - 128;
+                int i_lenlen = full[0] - 128;
                 int i_xlen = 0;
 
                 // More than four length bytes would overflow an int.
@@ -69,7 +69,7 @@ namespace BelnoRel
                 for (int i = 0; i < i_lenlen; i++)
                 {
                     i_xlen <<= 8;
-                    i_xlen += (int)full[1 + i];
+                    i_xlen += full[1 + i];
                 }
 
                 i_skiplen = i_lenlen + 1;
