@@ -27,8 +27,8 @@ namespace BelnoRel.DLT645
     public class RSCommDLT645 : System.ComponentModel.Component
     {
         private const int BUFFER_SIZE = 1024;
-        private byte[] m_txBuf = new byte[1024];
-        private byte[] m_rxBuf = new byte[1024];
+        private byte[] m_txBuf = new byte[BUFFER_SIZE];
+        private byte[] m_rxBuf = new byte[BUFFER_SIZE];
         private int m_rxLen = 0;
 
         [DescriptionAttribute("通讯等待超时时间 毫秒级别")]
@@ -71,7 +71,7 @@ namespace BelnoRel.DLT645
                     && m_rxBuf[i + 7] == 0x68
                     && m_rxBuf[i + m_rxBuf[i + 9] + 11] == 0x16)
                 {
-                    if (RSTools.CalcCS(m_rxBuf, (int)i, m_rxBuf[i + 9] + 10) != m_rxBuf[i + m_rxBuf[i + 9] + 10])
+                    if (RSTools.CalcCS(m_rxBuf, i, m_rxBuf[i + 9] + 10) != m_rxBuf[i + m_rxBuf[i + 9] + 10])
                     {
                         int ibytes = m_rxBuf[i + 9] + 12;
                         
@@ -159,7 +159,6 @@ namespace BelnoRel.DLT645
 
             int inRead = 0;
             int inStart = -1;
-            int inTmp;
 
             do
             {
@@ -176,10 +175,9 @@ namespace BelnoRel.DLT645
                 m_rxLen += inRead;
 
                 // 处理接收的所有数据
-                inTmp = has645();
-                inStart = inTmp;
+                inStart = has645();
             }
-            while (inTmp < 0);
+            while (inStart < 0);
 
             // 转换为对象
             RSFrame645 a_Frame = new RSFrame645();
