@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace BelnoRel.DLT645
 {
@@ -113,14 +112,14 @@ namespace BelnoRel.DLT645
             int len = GetFrameLen();
             this.FrameBuffer = new byte[len];
 
-            this.FrameBuffer[0] = (byte)104;
+            this.FrameBuffer[0] = 0x68;
             this.FrameBuffer[1] = Convert.ToByte(Address.Substring(10, 2), 16);
             this.FrameBuffer[2] = Convert.ToByte(Address.Substring(8, 2), 16);
             this.FrameBuffer[3] = Convert.ToByte(Address.Substring(6, 2), 16);
             this.FrameBuffer[4] = Convert.ToByte(Address.Substring(4, 2), 16);
             this.FrameBuffer[5] = Convert.ToByte(Address.Substring(2, 2), 16);
             this.FrameBuffer[6] = Convert.ToByte(Address.Substring(0, 2), 16);
-            this.FrameBuffer[7] = (byte)104;
+            this.FrameBuffer[7] = 0x68;
             this.FrameBuffer[8] = CtrlWord;
             this.FrameBuffer[9] = (byte)Data.Length;
             
@@ -130,7 +129,7 @@ namespace BelnoRel.DLT645
             }
 
             FrameBuffer[len-2] = RSTools.CalcCS(FrameBuffer, 0, len-2);
-            FrameBuffer[len-1]= (byte)0x16;
+            FrameBuffer[len-1]= 0x16;
 
             return FrameBuffer;
         }
@@ -140,7 +139,7 @@ namespace BelnoRel.DLT645
         /// </summary>
         public string GetDataString()
         {
-            return RSTools.ByteArrayToHexStr(this.Data.ToArray(), 0, Data.Length, true);
+            return RSTools.ByteArrayToHexStr(this.Data, 0, Data.Length, true);
         }
 
         /// <summary>
