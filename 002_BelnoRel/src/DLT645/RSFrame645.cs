@@ -92,14 +92,14 @@ namespace BelnoRel.DLT645
             for (int i = offset; i < inRoffset; i++)
                 destBuf[i] = this.PrefixChar;
 
-            destBuf[inRoffset] = (byte)0x68;
+            destBuf[inRoffset] = 0x68;
             destBuf[1 + inRoffset] = Convert.ToByte(Address.Substring(10, 2), 16);
             destBuf[2 + inRoffset] = Convert.ToByte(Address.Substring(8, 2), 16);
             destBuf[3 + inRoffset] = Convert.ToByte(Address.Substring(6, 2), 16);
             destBuf[4 + inRoffset] = Convert.ToByte(Address.Substring(4, 2), 16);
             destBuf[5 + inRoffset] = Convert.ToByte(Address.Substring(2, 2), 16);
             destBuf[6 + inRoffset] = Convert.ToByte(Address.Substring(0, 2), 16);
-            destBuf[7 + inRoffset] = (byte)0x68;
+            destBuf[7 + inRoffset] = 0x68;
             destBuf[8 + inRoffset] = CtrlWord;
             destBuf[9 + inRoffset] = (byte)DLen;
             if (Handle33)
@@ -113,7 +113,7 @@ namespace BelnoRel.DLT645
                     destBuf[i + 10 + inRoffset] = Data[i];
             }
             destBuf[10 + destBuf[9 + inRoffset] + inRoffset] = RSTools.CalcCS(destBuf, inRoffset, destBuf[inRoffset + 9] + 10);
-            destBuf[11 + destBuf[9 + inRoffset] + inRoffset] = (byte)0x16;
+            destBuf[11 + destBuf[9 + inRoffset] + inRoffset] = 0x16;
             
             return iTotal + PrefixCharCount;
         }
