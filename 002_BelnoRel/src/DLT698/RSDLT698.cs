@@ -357,8 +357,6 @@ namespace BelnoRel.DLT698
             m_working = true;
             List<byte> APDU = new List<byte>();
             List<byte> Response = new List<byte>();
-            List<byte> dataAPDU = new List<byte>();
-            List<byte> dataBuffer = new List<byte>();
             byte[] OAD = BelnoRel.RSTools.HexStrToByteArray(property.ObjectID);
             try
             {
@@ -816,7 +814,7 @@ namespace BelnoRel.DLT698
                 APDU.AddRange(new byte[] { 0x07, 0x01, Option.GetPIID() });       //从1开始
                 APDU.AddRange(OAD);
                 APDU.Add((byte)method.MethodIndex);
-                APDU.Add((byte)0);
+                APDU.Add(0);
                 if (method.Value.Length == 0)
                     APDU.Add(0);
                 else
@@ -891,7 +889,7 @@ namespace BelnoRel.DLT698
                 APDU.Add((byte)Option.ClientRecvFrameMaxWindow);
                 APDU.AddRange(new byte[] { (byte)(Option.ClientAPDUMax / 256), (byte)(Option.ClientAPDUMax % 256) });
                 APDU.AddRange(new byte[] { 0x00, 0x00, 0x00, 100 });
-                APDU.Add((byte)0);
+                APDU.Add(0);
                 APDU.AddRange(Option.GetTimeStamp());
 
                 APDU_Comm(APDU, Response);
