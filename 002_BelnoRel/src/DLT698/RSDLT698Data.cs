@@ -429,7 +429,7 @@ namespace BelnoRel.DLT698
                         else
                         {
                             byte value = Convert.ToByte(EditValue);
-                            DataBuffer[1] = (byte)value;
+                            DataBuffer[1] = value;
                         }
                         ValueBuffer = new byte[1];
                         ValueBuffer[0] = DataBuffer[1];
@@ -675,7 +675,7 @@ namespace BelnoRel.DLT698
                             break;
                         List<byte> buffer = new List<byte>();
                         buffer.Add((byte)DataType);
-                        buffer.Add((byte)3);
+                        buffer.Add(3);
 
                         buffer.Add(Convert.ToByte(DataList[0].EditValue));
                         buffer.AddRange(DataList[1].BuildDataBuffer());
@@ -783,12 +783,12 @@ namespace BelnoRel.DLT698
                         buffer.Add((byte)DataType);
                         if (data.DataType == RSDLT698_DataType.DLT698_DATA_TYPE_OAD)
                         {
-                            buffer.Add((byte)0);
+                            buffer.Add(0);
                             buffer.AddRange(data.BuildDataBuffer().Skip(1).ToArray());
                         }
                         else
                         {
-                            buffer.Add((byte)1);
+                            buffer.Add(1);
                             buffer.AddRange(data.BuildDataBuffer().Skip(1).ToArray());
                         }
                         DataBuffer = buffer.ToArray();
@@ -1125,7 +1125,7 @@ namespace BelnoRel.DLT698
                             }
                             else
                             {
-                                UInt64 temp = (UInt64)(buf[1] * (256UL * 256 * 256 * 256 * 256 * 256 * 256) + buf[2] * (256UL * 256 * 256 * 256 * 256 * 256) + buf[3] * (256UL * 256 * 256 * 256 * 256) + buf[4] * (256UL * 256 * 256 * 256) + buf[5] * (256UL * 256 * 256) + (256UL * 256 * buf[6]) + (256UL * buf[7]) + buf[8]);
+                                UInt64 temp = buf[1] * (256UL * 256 * 256 * 256 * 256 * 256 * 256) + buf[2] * (256UL * 256 * 256 * 256 * 256 * 256) + buf[3] * (256UL * 256 * 256 * 256 * 256) + buf[4] * (256UL * 256 * 256 * 256) + buf[5] * (256UL * 256 * 256) + (256UL * 256 * buf[6]) + (256UL * buf[7]) + buf[8];
                                 dataInfo.EditValue = temp.ToString();
                             }
                             return dataInfo;

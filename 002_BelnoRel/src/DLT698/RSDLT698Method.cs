@@ -22,7 +22,7 @@ namespace BelnoRel.DLT698
             List<byte> lst = new List<byte>();
             lst.AddRange(RSTools.HexStrToByteArray(ObjectID));
             lst.Add((byte)MethodIndex);
-            lst.Add((byte)0);
+            lst.Add(0);
             return lst.ToArray();
         }
     }
