@@ -755,9 +755,6 @@ namespace BelnoRel.DLT698
 
         public void SaveConfig(string fileName)
         {
-            string fullFileName;
-
-            fullFileName = fileName;
             // The file holds a single General element under the DLT698Option root, with one child
             // element per saved property, named after the property.
             var docRoot = new XElement("DLT698Option");
@@ -793,21 +790,18 @@ namespace BelnoRel.DLT698
                 generalEle.SetElementValue(p.Name, value);
             }
             docRoot.Add(generalEle);
-            docRoot.Save(fullFileName);
+            docRoot.Save(fileName);
         }
 
         public void LoadConfig(string fileName)
         {
-            string fullFileName;
-            fullFileName = fileName;
-
             // When the file is missing, the method returns and every property keeps its current
             // value.
-            if (!File.Exists(fullFileName))
+            if (!File.Exists(fileName))
             {
                 return;
             }
-            var doc = XDocument.Load(fullFileName);
+            var doc = XDocument.Load(fileName);
             var root = doc.Root;
             // Every element read below must exist, but DTUID's. Element returns null for an absent
             // name, and reading its Value then throws. A file saved while one of the other
